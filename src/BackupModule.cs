@@ -21,6 +21,7 @@ namespace BackItUp.Modules.Backup
             // Registering by type lets the region create the job list view when MainRegion
             // appears.
             regionManager.RegisterViewWithRegion("MainRegion", typeof(JobListView));
+            Controls.BackupController.Instance.Init();
         }
     }
 }

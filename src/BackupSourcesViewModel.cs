@@ -875,9 +875,9 @@ namespace BackItUp.Modules.Backup
                 }
 
                 Uri targetView = null;
-                // Local jobs go straight to options. Other targets go to target selection only
+                // Cloud jobs go straight to options. Other targets go to target selection only
                 // when creating a new job.
-                if (naviInfo.TempJob.JobTarget == BIUCore.Models.JobTarget.Local)
+                if (naviInfo.TempJob.JobTarget == BIUCore.Models.JobTarget.Cloud)
                 {
                     ViewController.Instance.AddView(
                         RegionNames.MainRegion,
@@ -1059,9 +1059,9 @@ namespace BackItUp.Modules.Backup
                     return null;
                 }
 
-                // For non-local targets, the new-job description differs from the edit
-                // description. For local targets, both cases use the edit description.
-                if (naviInfo.TempJob.JobTarget != JobTarget.Local)
+                // For non-cloud targets, the new-job description differs from the edit
+                // description. For cloud targets, both cases use the edit description.
+                if (naviInfo.TempJob.JobTarget != JobTarget.Cloud)
                 {
                     if (isNewJob)
                     {

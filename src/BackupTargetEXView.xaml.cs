@@ -1,6 +1,10 @@
 using System.ComponentModel.Composition;
+using System.Windows;
 using System.Windows.Controls;
+using BackItUp.Infrastructure.Events;
 using BackItUp.Infrastructure.Interface;
+using BackItUp.Infrastructure.Models;
+using BackItUp.Modules.Backup.Controls;
 
 namespace BackItUp.Modules.Backup
 {
@@ -39,6 +43,43 @@ namespace BackItUp.Modules.Backup
         public BackupTargetEXView()
         {
             InitializeComponent();
+            // The view model's Loaded and Unloaded commands run with the view's own events.
+            this.Loaded += this.BackupTargetEXView_Loaded;
+            this.Unloaded += this.BackupTargetEXView_Unloaded;
+            // A drive picked in the drive picker reaches the view model as BackupTargetSelectedEvent.
+            this.AddHandler(UserControlTargets.TargetPathEvent, new RoutedEventHandler(this.OnTargetPicked));
+            this.AddHandler(UserControlTargets.TargetOpticalDeviceEvent, new RoutedEventHandler(this.OnTargetPicked));
+        }
+
+        private void BackupTargetEXView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (this.ViewModel != null)
+            {
+                this.ViewModel.LoadedCommand.Execute(null);
+            }
+        }
+
+        private void BackupTargetEXView_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (this.ViewModel != null)
+            {
+                this.ViewModel.UnloadedCommand.Execute(null);
+            }
+        }
+
+        private void OnTargetPicked(object sender, RoutedEventArgs e)
+        {
+            UserControlTargets targets = e.OriginalSource as UserControlTargets;
+            if (targets == null || this.ViewModel == null || string.IsNullOrEmpty(targets.SelectedTargetPath))
+            {
+                return;
+            }
+
+            this.ViewModel.EventAggregator.GetEvent<BackupTargetSelectedEvent>().Publish(new BackupTargetSelectedEventArgs
+            {
+                JobTarget = targets.JobTargetType,
+                BackupTargetDeviceInfo = new BackupTargetDeviceInfo { RootDirectory = targets.SelectedTargetPath, IsEnabled = true }
+            });
         }
 
         /// <summary>

@@ -23,8 +23,7 @@ namespace BackItUp.Modules.Backup
     using BackItUp.Theme;
     using BIUCore;
     using BIUCore.Cloud;
-    using BIUCore.DataManager;
-    using BIUCore.Helper;
+    using static BIUCore.DataManager;
     using BIUCore.Models;
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.Commands;
@@ -231,6 +230,7 @@ namespace BackItUp.Modules.Backup
                     // The online account in use was removed, so the saved selection is dropped and
                     // a new default drive is suggested.
                     this.isSetDefault = false;
+                    ResetTarget();
                     SetDefault();
                     break;
                 default:

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Input;
 using BackItUp.Infrastructure;
-using BackItUp.Infrastructure.EventArg;
 using BackItUp.Infrastructure.Events;
 using BackItUp.Infrastructure.Interface;
 using BackItUp.Modules.Backup.Model;

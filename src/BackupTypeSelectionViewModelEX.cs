@@ -6,7 +6,6 @@ using BackItUp.Infrastructure.Navigation;
 using BackItUp.Infrastructure.EllemexAPIWrapper;
 using BackItUp.Modules.Backup.Event;
 using BackItUp.Modules.Backup.Model;
-using BackItUp.Modules.Backup.View;
 using BIUCore.Cloud;
 using BIUCore.Models;
 using Microsoft.Practices.Prism.Commands;

@@ -9,7 +9,6 @@ using BackItUp.Infrastructure.Models;
 using BackItUp.Infrastructure.Navigation;
 using BackItUp.Infrastructure.EllemexAPIWrapper;
 using Microsoft.Practices.Prism.Events;
-using BackItUp.CustomControl;
 
 namespace BackItUp.Modules.Backup
 {

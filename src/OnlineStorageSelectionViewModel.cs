@@ -15,12 +15,11 @@ using System.Windows.Controls;
 using BackItUp.Modules.Backup;
 using NLogger;
 using Utilities;
-using BIUCore.DataModel.Helper;
 using BackItUp.OnlineService;
 using BackItUp.OnlineService.Common;
 using BackItUp.OnlineService.Util;
 using System.Xml.Serialization;
-using BIUCore.DataManager;
+using static BIUCore.DataManager;
 using BIUCore.Common;
 using System.Security.Cryptography;
 using System.Windows.Media;
@@ -88,8 +87,7 @@ namespace BackItUp.Modules.Backup
             set
             {
                 onlineStorage = value;
-                // The raised name differs from the property name OnlineStorages.
-                RaisePropertyChanged("OnlineStorage");
+                RaisePropertyChanged("OnlineStorages");
             }
         }
 
@@ -354,7 +352,7 @@ namespace BackItUp.Modules.Backup
                 SignInWindow signInWindow = new SignInWindow(CurrentStorage);
                 signInWindow.ShowDialog();
 
-                bool? ret = signInWindow.ButtonType;
+                bool? ret = signInWindow.ButtonType == Theme.CustomControl.CommonDialogButtonType.OK;
                 IsInAuthorizing = false;
 
                 // A successful sign-in makes the wizard step back automatically instead of

@@ -10,7 +10,7 @@ using BackItUp.Modules.Backup.Controls;
 using System.Windows.Automation;
 using BackItUp.NLogger;
 using System.IO;
-using Ellemex.Net;
+using BIUCore.Native;
 using BackItUp.Theme;
 using BackItUp.Infrastructure.Navigation;
 using BackItUp.Infrastructure.Helper;
@@ -98,6 +98,9 @@ namespace BackItUp.Modules.Backup
             this.naviInfo = naviInfo;
             this.LoadToolTips();
             userControlTargets.DeviceSelected += userControlTargets_DeviceSelected;
+            userControlTargets.TargetPathItemChanged += SelectedTargetPath;
+            userControlTargets.TargetOpticalDeviceItem += SelectedTargetOpticalDevice;
+            userControlTargets.TargetCloudPathItemChanged += SelectCloudAccount;
             userControlTargets.SetNavigationParam(naviInfo);
             try
             {
@@ -427,7 +430,7 @@ namespace BackItUp.Modules.Backup
         }
         public void updateTargetPath(String path, JobTarget type)
         {
-            userControlTargets.SelectItem(type);
+            userControlTargets.JobTargetType = type;
             TargetPath = path;
         }
 

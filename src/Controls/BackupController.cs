@@ -22,6 +22,7 @@ using Utilities;
 using LicenseLimitationId = Ellemex.License.LicenseLimitationId;
 using BIUCore.Event;
 using BIUCore.Models;
+using PopupExtension = BackItUp.Infrastructure.Models.PopupExtension;
 
 namespace BackItUp.Modules.Backup.Controls
 {
@@ -48,6 +49,7 @@ namespace BackItUp.Modules.Backup.Controls
         private EraseWindow window_Erase;
         private EraseProgressWindow window_EraseProgress;
         private WindowTaskDialog window_OnlineNotEnoughSpace;
+        private WindowTaskDialog window_MissingBackupTarget;
 
         private BIUCore.Native.ShowDialogResult lastWaitCDEndResult = BIUCore.Native.ShowDialogResult.Yes;
         private bool isLimitationDialogPopup;
@@ -128,7 +130,7 @@ namespace BackItUp.Modules.Backup.Controls
 
                                         Utilities.Common.Utility.PopupDialog(window_WaitingForDisc);
 
-                                        if (window_WaitingForDisc.Result != PopupExtension.ResultCode.Ok)
+                                        if (window_WaitingForDisc.Result == PopupExtension.ResultCode.Cancel)
                                         {
                                             CancelBackupProgress(e.ActionUtility.ODDJob);
                                         }
@@ -202,7 +204,7 @@ namespace BackItUp.Modules.Backup.Controls
                                             // The result is read before the field is cleared, so
                                             // the next warning can open a new window.
                                             window_DiscWarning = null;
-                                            if (resultCode == PopupExtension.ResultCode.Cancel)
+                                            if (resultCode != PopupExtension.ResultCode.OK)
                                             {
                                                 e.ResultCode = BIUCore.Native.ShowDialogResult.Cancel;
                                             }
@@ -226,7 +228,7 @@ namespace BackItUp.Modules.Backup.Controls
                                         PopupExtension.ResultCode resultCode = window_Erase.Result;
 
                                         window_Erase = null;
-                                        if (resultCode == PopupExtension.ResultCode.Cancel)
+                                        if (resultCode != PopupExtension.ResultCode.OK)
                                         {
                                             e.ResultCode = BIUCore.Native.ShowDialogResult.Cancel;
                                         }
@@ -550,7 +552,7 @@ namespace BackItUp.Modules.Backup.Controls
                 description = description.Replace("{0}", utility.TargetFolder);
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() =>
                 {
-                    bool? dialogResult = TaskDialogHelper.ShowTaskDialog(heading, description, yes, no, cancel, ref window_OnlineNotEnoughSpace);
+                    bool? dialogResult = TaskDialogHelper.ShowTaskDialog(heading, description, yes, no, cancel, ref window_MissingBackupTarget);
                     if (dialogResult == true)
                     {
                         // Set only when the user picks Retry. Otherwise the property keeps

@@ -98,7 +98,7 @@ namespace BackItUp.Modules.Backup.Controls
             }
             catch (Exception e)
             {
-                LogHelper.UILogger.DebugFormat("OnGoForward exeception", e);
+                LogHelper.UILogger.DebugFormat("OnGoForward exeception {0}", e);
             }
         }
 
@@ -113,7 +113,7 @@ namespace BackItUp.Modules.Backup.Controls
             }
             catch (Exception e)
             {
-                LogHelper.UILogger.DebugFormat("OnGoBack exeception", e);
+                LogHelper.UILogger.DebugFormat("OnGoBack exeception {0}", e);
             }
         }
 
@@ -179,7 +179,7 @@ namespace BackItUp.Modules.Backup.Controls
             this.webBrowser.Navigate(this.onlineStorage.LoginUri);
         }
 
-        private void HandleOneDriveLoadCompletedEvent(NavigationEventArgs e)
+        private void WebBrowser_LoadCompleted(object sender, NavigationEventArgs e)
         {
             // Only the redirect back to the local listener carries the result, so every other page
             // is left alone.
@@ -379,7 +379,7 @@ namespace BackItUp.Modules.Backup.Controls
             }
             catch (Exception ex)
             {
-                LogHelper.UILogger.DebugFormat("WebBrowser_Navigated exeception", ex);
+                LogHelper.UILogger.DebugFormat("WebBrowser_Navigated exeception {0}", ex);
             }
         }
 

@@ -9,7 +9,7 @@ using BackItUp.Modules.Backup.Event;
 using System.Windows.Media;
 using System.ComponentModel;
 using BackItUp.Modules.Backup.Model;
-using BackItUp.Modules.Backup.Model.JobTask;
+using static BackItUp.Modules.Backup.Model.JobTask;
 using Utilities.Common;
 using BackItUp.NLogger;
 

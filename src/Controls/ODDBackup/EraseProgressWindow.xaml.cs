@@ -132,8 +132,8 @@ namespace BackItUp.Modules.Backup.Controls.ODDBackup
         }
         void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            this.backgroundWorker.DoWork -= new DoWorkEventHandler(backgroundWorker_DoWork);
-            this.backgroundWorker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
+            ((BackgroundWorker)sender).DoWork -= new DoWorkEventHandler(backgroundWorker_DoWork);
+            ((BackgroundWorker)sender).RunWorkerCompleted -= new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
         }
         /// <summary>
         /// The erase runs synchronously on the worker thread. A separate thread advances the

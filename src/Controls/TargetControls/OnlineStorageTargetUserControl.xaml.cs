@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using BackItUp.Modules.Backup.Command;
 using BIUCore.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
@@ -13,17 +12,15 @@ using Microsoft.Practices.ServiceLocation;
 using System.Collections.ObjectModel;
 using BackItUp.Modules.Backup.Event;
 using BackItUp.Infrastructure.Models;
-using BackItUp.Theme.Common;
 using BackItUp.Infrastructure.Events;
 using BIUCore.Cloud;
 using BIUCore.Error;
 using Utilities.Common;
 using Utilities;
 using BackItUp.Theme;
-using BIUCore.DataManager;
+using static BIUCore.DataManager;
 using BackItUp.NLogger;
 using BIUCore.OnlineUploader;
-using BackItUp.Modules.Backup.Event.EventArgsClass;
 namespace BackItUp.Modules.Backup.Controls.TargetControls
 {
     /// <summary>
@@ -89,7 +86,7 @@ namespace BackItUp.Modules.Backup.Controls.TargetControls
             set
             {
                 this.currentStorage = value;
-                this.OnPropertyChanged("CurrentDevice");
+                this.OnPropertyChanged("CurrentStorage");
                
                 if (this.currentStorage == null)
                 {

@@ -15,8 +15,6 @@ namespace BackItUp.Modules.Backup
     using BackItUp.Infrastructure.Navigation;
     using BackItUp.Modules.Backup.Model;
     using BIUCore.Models;
-    using BIUCore.Types;
-    using BackItUp.BIUException;
     using BIUCore;
     using ErrorCode = BIUCore.Error.ErrorCode;
     using BackItUp.Infrastructure.Extensions;

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using BackItUp.OnlineService;
+using BackItUp.OnlineService.Common;
+using BackItUp.OnlineService.Util;
+using BIUCore.Cloud;
+using BIUCore.Error;
+using BIUCore.Manager;
+using BIUCore.Models;
+using Xunit;
+
+namespace BIUCore.Tests
+{
+    [CollectionDefinition("Cloud", DisableParallelization = true)]
+    public class CloudCollection : ICollectionFixture<CloudDataFolder>
+    {
+    }
+
+    /// <summary>
+    /// One data folder for the whole run: the account list and the cloud stand-in read it at
+    /// their first use.
+    /// </summary>
+    public class CloudDataFolder : IDisposable
+    {
+        public CloudDataFolder()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "h4-cloud-" + Guid.NewGuid().ToString("N"));
+            AppDataFolder.Current = Folder;
+        }
+
+        public string Folder { get; private set; }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    [Collection("Cloud")]
+    public class CloudTests
+    {
+        private readonly string dataFolder;
+
+        public CloudTests(CloudDataFolder data)
+        {
+            dataFolder = data.Folder;
+        }
+
+        private static string NewEmail()
+        {
+            return "u" + Guid.NewGuid().ToString("N") + "@example.com";
+        }
+
+        /// <summary>
+        /// Signs in on the provider's page as the sign-in window's browser does, and gives the
+        /// code the page sends to the window's listener.
+        /// </summary>
+        private static string SignInOnPage(string provider, string email)
+        {
+            Uri login = SignInPageServer.Instance.GetLoginUri(provider, "http://localhost:9999/");
+            using (HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                HttpResponseMessage response = client.PostAsync(login, new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "email", email },
+                    { "password", "secret" }
+                })).Result;
+                Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+                Assert.StartsWith("http://localhost:9999/", response.Headers.Location.AbsoluteUri);
+                return Regex.Match(response.Headers.Location.Query, "code=([^&]*)").Groups[1].Value;
+            }
+        }
+
+        private static MyCloud SignIn(CloudStorageProvider provider, string email)
+        {
+            MyCloud cloud = new MyCloud(provider, string.Empty);
+            cloud.SetToken(string.Empty, SignInOnPage(provider.ToString(), email));
+            return cloud;
+        }
+
+        [Fact]
+        public void SignInOnTheProvidersPageBindsTheCloudAndListsTheAccount()
+        {
+            string email = NewEmail();
+            MyCloud cloud = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
+            List<CloudNotifyEventArgs> notified = new List<CloudNotifyEventArgs>();
+            cloud.Notify += (sender, e) => notified.Add(e);
+            List<CloudManagerListChangedEventArgs> changes = new List<CloudManagerListChangedEventArgs>();
+            EventHandler<CloudManagerListChangedEventArgs> handler = (sender, e) => changes.Add(e);
+            CloudManager.Instance.CloudListChanged += handler;
+
+            cloud.SetToken(string.Empty, SignInOnPage("GoogleDrive", email));
+            CloudManager.Instance.CloudListChanged -= handler;
+
+            CloudNotifyEventArgs bind = Assert.Single(notified);
+            Assert.Equal(CloudOperationType.BindCloud, bind.OptType);
+            Assert.True(bind.EvtArgs.IsSucceeded);
+            Assert.True(cloud.IsLogedIn());
+            Assert.Equal(email, cloud.GetEmail());
+            Assert.Same(cloud, CloudManager.Instance.FindCloudByEmail(OnlineTarget.GoogleDrive, email.ToUpperInvariant()));
+            Assert.Null(CloudManager.Instance.FindCloudByEmail(OnlineTarget.OneDrive, email));
+            CloudManagerListChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(CloudManagerListChangedEventArgs.ListChangedType.OnlineUserSignIn, change.Type);
+            Assert.Equal(CloudStorageProvider.GoogleDrive, change.Provider);
+            Assert.Equal(email, change.Email);
+        }
+
+        [Fact]
+        public void SigningOutTakesTheAccountOffTheList()
+        {
+            string email = NewEmail();
+            MyCloud cloud = SignIn(CloudStorageProvider.OneDrive, email);
+            List<CloudManagerListChangedEventArgs> changes = new List<CloudManagerListChangedEventArgs>();
+            EventHandler<CloudManagerListChangedEventArgs> handler = (sender, e) => changes.Add(e);
+            CloudManager.Instance.CloudListChanged += handler;
+
+            cloud.SignOut();
+            CloudManager.Instance.CloudListChanged -= handler;
+
+            Assert.False(cloud.IsLogedIn());
+            Assert.Null(CloudManager.Instance.FindCloudByEmail(OnlineTarget.SkyDrive, email));
+            Assert.DoesNotContain(CloudManager.Instance.CloudList, item => item.GetEmail() == email);
+            CloudManagerListChangedEventArgs change = Assert.Single(changes);
+            Assert.Equal(CloudManagerListChangedEventArgs.ListChangedType.Removed, change.Type);
+            Assert.Equal(email, change.Email);
+        }
+
+        [Fact]
+        public void SigningInAgainKeepsOneEntryForTheAccount()
+        {
+            string email = NewEmail();
+            SignIn(CloudStorageProvider.GoogleDrive, email);
+            MyCloud again = SignIn(CloudStorageProvider.GoogleDrive, email);
+
+            Assert.Same(again, Assert.Single(CloudManager.Instance.CloudList, item => item.GetEmail() == email));
+        }
+
+        /// <summary>
+        /// The sign-in window may hand the same code over twice (from its listener and from its
+        /// browser); a code binds once, and only at its own provider.
+        /// </summary>
+        [Fact]
+        public void ACodeBindsOneCloudOfItsProviderOnly()
+        {
+            string code = SignInOnPage("GoogleDrive", NewEmail());
+            MyCloud other = new MyCloud(CloudStorageProvider.OneDrive, string.Empty);
+            other.SetToken(string.Empty, code);
+            string secondCode = SignInOnPage("GoogleDrive", NewEmail());
+            MyCloud first = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
+            MyCloud second = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
+            CloudNotifyEventArgs notified = null;
+            second.Notify += (sender, e) => notified = e;
+
+            first.SetToken(string.Empty, secondCode);
+            second.SetToken(string.Empty, secondCode);
+
+            Assert.False(other.IsLogedIn());
+            Assert.True(first.IsLogedIn());
+            Assert.False(second.IsLogedIn());
+            Assert.Equal(CloudOperationType.BindCloud, notified.OptType);
+            Assert.False(notified.EvtArgs.IsSucceeded);
+        }
+
+        /// <summary>
+        /// What the online storage step does on signing out of a provider: every online plan of
+        /// the provider goes with its restore points, whichever spelling wrote its target.
+        /// </summary>
+        [Fact]
+        public void DeletingAProvidersOnlinePlansTakesTheirRestorePoints()
+        {
+            string folder = Path.Combine(dataFolder, "plans-" + Guid.NewGuid().ToString("N"));
+            RestorePointManager restorePoints = new RestorePointManager(folder);
+            UIJobManager manager = new UIJobManager(folder, restorePoints);
+            BackupJob written = AddPlan(manager, restorePoints, JobTarget.Online, OnlineTarget.GoogleDrive);
+            BackupJob published = AddPlan(manager, restorePoints, JobTarget.Device, OnlineTarget.GoogleDrive);
+            BackupJob oneDrive = AddPlan(manager, restorePoints, JobTarget.CloudStorage, OnlineTarget.Skydrive);
+            BackupJob local = AddPlan(manager, restorePoints, JobTarget.Local, OnlineTarget.GoogleDrive);
+
+            foreach (BackupJob job in manager.BackupJobList.ToList())
+            {
+                if (job.JobTarget == JobTarget.Online && job.ExtendJobTarget.OnlineTarget == OnlineTarget.GoogleDrive)
+                {
+                    if (manager.DeleteBackupJob(job) == ErrorCode.SUCCESS)
+                    {
+                        restorePoints.DeleteAllRestorePoint(job);
+                    }
+                }
+            }
+
+            Assert.Equal(new[] { oneDrive.JobId, local.JobId }, manager.BackupJobList.Select(job => job.JobId).OrderBy(id => id == local.JobId));
+            Assert.Empty(restorePoints.GetRestorePoints(written));
+            Assert.Empty(restorePoints.GetRestorePoints(published));
+            Assert.Single(restorePoints.GetRestorePoints(oneDrive));
+        }
+
+        /// <summary>
+        /// A plan as the online storage step leaves it: its target is the cloud root, its account
+        /// the signed-in one.
+        /// </summary>
+        [Fact]
+        public void ACloudPlanRunsIntoItsAccountsFolder()
+        {
+            string email = NewEmail();
+            MyCloud cloud = SignIn(CloudStorageProvider.OneDrive, email);
+            string folder = Path.Combine(dataFolder, "run-" + Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(folder, "docs");
+            Directory.CreateDirectory(source);
+            File.WriteAllBytes(Path.Combine(source, "a.bin"), new byte[1000]);
+            RestorePointManager restorePoints = new RestorePointManager(folder);
+            UIJobManager manager = new UIJobManager(folder, restorePoints);
+            BackupJob job = (BackupJob)Job.CreateNewJob(JobType.Backup);
+            job.JobName = "Docs";
+            job.SourceList.Add(new BackupSource { SourcePath = source, SourceFilter = MediaType.AllFiles });
+            job.TargetPath = CloudHelper.GetRootPath();
+            job.JobTarget = JobTarget.Online;
+            job.Option.OnlineUserEmail = cloud.GetEmail();
+            job.ExtendJobTarget.OnlineTarget = OnlineTarget.OneDrive;
+            manager.AddBackupJob(job);
+
+            manager.ForceStart(job);
+            DateTime limit = DateTime.Now.AddSeconds(30);
+            while ((job.JobStatus.IsRunning || manager.RunningJob != null) && DateTime.Now < limit)
+            {
+                Thread.Sleep(20);
+            }
+
+            Assert.Equal(ErrorCode.Common_None, job.Error.ErrorCode);
+            Assert.True(File.Exists(Path.Combine(CloudStandIn.Instance.GetAccountFolder("OneDrive", email), "Docs", "docs", "a.bin")));
+            Assert.Equal(1000, cloud.UsedSpace);
+            Assert.Single(restorePoints.GetRestorePoints(job));
+        }
+
+        private static BackupJob AddPlan(UIJobManager manager, RestorePointManager restorePoints, JobTarget target, OnlineTarget onlineTarget)
+        {
+            BackupJob job = (BackupJob)Job.CreateNewJob(JobType.Backup);
+            job.JobTarget = target;
+            job.ExtendJobTarget.OnlineTarget = onlineTarget;
+            Assert.Equal(ErrorCode.Successful, manager.AddBackupJob(job));
+            restorePoints.AddRestorePoint(new RestorePoint { JobId = job.JobId, JobName = job.JobName, Time = DateTime.Now });
+            return job;
+        }
+    }
+}
