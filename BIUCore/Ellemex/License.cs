@@ -1,5 +1,5 @@
 // The product's licence rules: a limited feature may be used only once its limitation is activated by
-// the licence server. The server here is a stand-in (LicenseServer below).
+// the licence server. The server here is a stand-in (stubs/LicenseServer).
 namespace Ellemex.License
 {
     public enum LicenseLimitationId
@@ -35,26 +35,6 @@ namespace Ellemex.License
         public static bool IsActivated(LicenseLimitationId id)
         {
             return LicenseServer.IsActivated(id);
-        }
-    }
-
-    // Stand-in for the licence server: this machine holds no licence, so no limitation is activated,
-    // every activation request is refused and the installed variant is the basic one (0).
-    public static class LicenseServer
-    {
-        public static bool IsActivated(LicenseLimitationId id)
-        {
-            return false;
-        }
-
-        public static bool RequestActivation(LicenseLimitationId id)
-        {
-            return false;
-        }
-
-        public static int GetVariant()
-        {
-            return 0;
         }
     }
 }
