@@ -1,4 +1,3 @@
-using System.Windows;
 using BackItUp.Theme.CustomControl;
 
 namespace BackItUp.Theme
@@ -30,31 +29,16 @@ namespace BackItUp.Theme
         }
 
         /// <summary>
-        /// Shows the dialog and keeps it in <paramref name="dialog"/> while it is open, so that it can be closed from elsewhere.
+        /// Shows the dialog and hands it out through <paramref name="dialog"/> first, so that it can be closed from elsewhere while it is open.
         /// </summary>
         public static bool? ShowTaskDialog(string title, string content, string button1, string button2, string button3, ref WindowTaskDialog dialog)
         {
-            var window = new WindowTaskDialog(title, content, button1, button2, button3, (int)CustomTaskDialog.CustomTaskButtons.Button1, false, false);
-            dialog = window;
-            bool? result = Show(window);
-            if (dialog == window)
-            {
-                dialog = null;
-            }
-            return result;
+            dialog = new WindowTaskDialog(title, content, button1, button2, button3, (int)CustomTaskDialog.CustomTaskButtons.Button1, false, false);
+            return Show(dialog);
         }
 
         private static bool? Show(WindowTaskDialog dialog)
         {
-            Window owner = Application.Current != null ? Application.Current.MainWindow : null;
-            if (owner != null && owner != dialog && owner.IsVisible)
-            {
-                dialog.Owner = owner;
-            }
-            else
-            {
-                dialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            }
             dialog.ShowDialog();
             switch (dialog.ClickedButton)
             {

@@ -33,8 +33,7 @@ namespace BackItUp.Example
             var catalog = new AggregateCatalog(
                 new AssemblyCatalog(typeof(App).Assembly),
                 new AssemblyCatalog(typeof(BackupModule).Assembly),
-                new AssemblyCatalog(typeof(ViewController).Assembly),
-                new AssemblyCatalog(typeof(RegionManager).Assembly));
+                new AssemblyCatalog(typeof(ViewController).Assembly));
             var container = new CompositionContainer(catalog);
             var eventAggregator = new EventAggregator();
             var batch = new CompositionBatch();

@@ -1089,9 +1089,9 @@ namespace BackItUp.Modules.Backup
 
                 // check target obtaining logic
                 JobTarget target = JobTarget.Unknown;
-                // Once the target page has been visited in this wizard run, the target picked
-                // there wins over the one stored on the saved job.
-                if (naviInfo.IsCachedTargetPage)
+                // Once a target has been picked in this wizard run (always so for a new job, whose
+                // cloud target the type step sets), it wins over the one stored on the saved job.
+                if (naviInfo.IsCachedTargetPage || naviInfo.IsCreateNew)
                 {
                     target = naviInfo.TempJob.JobTarget;
                 }

@@ -5,6 +5,7 @@ using BackItUp.Infrastructure.Events;
 using BackItUp.Infrastructure.Interface;
 using BackItUp.Infrastructure.Models;
 using BackItUp.Modules.Backup.Controls;
+using BIUCore.Models;
 
 namespace BackItUp.Modules.Backup
 {
@@ -56,6 +57,10 @@ namespace BackItUp.Modules.Backup
             if (this.ViewModel != null)
             {
                 this.ViewModel.LoadedCommand.Execute(null);
+                // The step offers online accounts through its own online tile, and the disc only
+                // where its view model shows it.
+                this.userControlTargets.HideItem(JobTarget.Cloud);
+                this.userControlTargets.buttonOpticalDrives.Visibility = this.ViewModel.OpticalTargetVisibility;
             }
         }
 

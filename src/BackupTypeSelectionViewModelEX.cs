@@ -323,6 +323,7 @@ namespace BackItUp.Modules.Backup
                 {
                     case CloudManagerListChangedEventArgs.ListChangedType.OnlineUserSignIn:
                         //if the online-account logged in back, we should switch to the first task which is "Add Copy"
+                        onlineTargetInfo = null;
                         CurrentTask = tasks.FirstOrDefault(task => task.Type == JobTask.JobTaskType.Copy);
                         break;
                 }                              

@@ -42,12 +42,13 @@ namespace BIUCore.Cloud
 
         /// <summary>
         /// The address of a page of the provider's site. A user signed in with the plan's account
-        /// goes straight to the page, anyone else through the site's sign-in first.
+        /// goes straight to the page, anyone else through the site's sign-in first. The site here
+        /// is the cloud stand-in's, on plain http, so isSecure changes nothing.
         /// </summary>
         public static string GetShortenerUrl(ShortenerUrlKeyword keyword, bool isSignedIn, bool isSecure)
         {
             string path = "files/" + keyword;
-            return SignInPageServer.Instance.GetPageUri(isSignedIn ? path : "signin/" + path, isSecure).AbsoluteUri;
+            return SignInPageServer.Instance.GetPageUri(isSignedIn ? path : "signin/" + path).AbsoluteUri;
         }
 
         public static bool IsSimilarCloudAccount(CloudAccountComparedEntity first, CloudAccountComparedEntity second)

@@ -134,7 +134,7 @@ namespace BIUCore.Cloud
             }).ToList());
         }
 
-        private void OnCloudListChanged(IMyCloud cloud, CloudManagerListChangedEventArgs.ListChangedType type)
+        internal void OnCloudListChanged(IMyCloud cloud, CloudManagerListChangedEventArgs.ListChangedType type)
         {
             EventHandler<CloudManagerListChangedEventArgs> handler = CloudListChanged;
             if (handler != null)
@@ -146,6 +146,10 @@ namespace BIUCore.Cloud
 
     public class CloudManagerListChangedEventArgs : EventArgs
     {
+        /// <summary>
+        /// OnlineUserSignIn: the account's sign-in state changed (it signed in, or signed out).
+        /// Removed: the account left the list.
+        /// </summary>
         public enum ListChangedType
         {
             OnlineUserSignIn,

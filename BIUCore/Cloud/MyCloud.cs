@@ -115,7 +115,8 @@ namespace BIUCore.Cloud
         }
 
         /// <summary>
-        /// Leaves the account list and gives up the token.
+        /// Leaves the account list and gives up the token; the change of sign-in state is told
+        /// to the readers of CloudListChanged.
         /// </summary>
         public void SignOut()
         {
@@ -124,6 +125,7 @@ namespace BIUCore.Cloud
             {
                 Service.RevokeToken(CloudProvider.ToString(), token);
                 token = null;
+                CloudManager.Instance.OnCloudListChanged(this, CloudManagerListChangedEventArgs.ListChangedType.OnlineUserSignIn);
             }
 
             OnNotify(CloudOperationType.SignOut, true);

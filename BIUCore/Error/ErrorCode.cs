@@ -16,7 +16,6 @@ namespace BIUCore.Error
 
         Common_Failed = 2,
         Common_JobNotFound = 3,
-        Common_Cancelled = 4,
         Common_TargetNotFound = 5,
         Common_SourceNotFound = 6,
         Common_NotEnoughSpace = 7,

@@ -5,12 +5,6 @@ namespace BIUCore.Event
 {
     public partial class DateEventArgs : EventArgs
     {
-        public DateEventArgs(DateTime date)
-        {
-            this.Date = date;
-        }
-
-        public DateTime Date { get; private set; }
     }
 
     /// <summary>
@@ -78,7 +72,7 @@ namespace BIUCore.Event
 
             if (toRaise != null)
             {
-                toRaise(this, new DateEventArgs(today));
+                toRaise(this, new DateEventArgs());
             }
         }
     }

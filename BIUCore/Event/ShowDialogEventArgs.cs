@@ -29,7 +29,8 @@ namespace BIUCore.Event
     }
 
     /// <summary>
-    /// A dialog request of the job manager. The handler answers through ResultCode.
+    /// A dialog request of the job manager. The handler answers through ResultCode; a request
+    /// nobody answers is refused, so no limitation passes unchecked.
     /// </summary>
     public partial class ShowDialogEventArgs : EventArgs
     {
@@ -38,7 +39,7 @@ namespace BIUCore.Event
             this.ActionType = actionType;
             this.ActionEvent = actionEvent;
             this.ActionUtility = actionUtility;
-            this.ResultCode = ShowDialogResult.Yes;
+            this.ResultCode = ShowDialogResult.Cancel;
         }
 
         public ActionType ActionType { get; private set; }

@@ -138,7 +138,8 @@ namespace BIUCore.Manager
         }
 
         /// <summary>
-        /// Adds a new plan; the first plan added while there is no default becomes the default.
+        /// Adds a new plan; the first plan added while there is no default (or the default was
+        /// deleted) becomes the default.
         /// </summary>
         public ErrorCode AddBackupJob(BackupJob job)
         {
@@ -160,7 +161,7 @@ namespace BIUCore.Manager
                 }
 
                 this.jobs.Add(job);
-                if (this.defaultJob == null)
+                if (this.defaultJob == null || !this.jobs.Contains(this.defaultJob))
                 {
                     this.defaultJob = job;
                 }
@@ -279,28 +280,11 @@ namespace BIUCore.Manager
         }
 
         /// <summary>
-        /// Keeps the plan to be started when the running plan has ended.
+        /// Keeps the plan to be started when the running plan has ended (at once when none runs).
         /// </summary>
         public void SetTempAbortJob(BackupJob job)
         {
-            if (job == null)
-            {
-                return;
-            }
-
-            lock (this.sync)
-            {
-                if (this.runner == null)
-                {
-                    this.ForceStart(job);
-                    return;
-                }
-
-                if (this.runner.Job != job && !this.waitingJobs.Contains(job))
-                {
-                    this.waitingJobs.Add(job);
-                }
-            }
+            this.ForceStart(job);
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace BIUCore.Models
             sb.AppendFormat("Id: {0}", this.JobId).AppendLine();
             sb.AppendFormat("Type: {0}, {1}", this.Type, this.IsSnapshotBackup ? "snapshot" : "copy").AppendLine();
             sb.AppendFormat("Active: {0}", this.IsActived).AppendLine();
-            sb.AppendFormat("Target: {0} {1}", this.JobTarget, this.TargetPath).AppendLine();
+            sb.AppendFormat("Target: {0} {1} ({2})", this.JobTarget, this.TargetPath, this.TargetLogicalDisk).AppendLine();
             if (this.ExtendJobTarget != null && this.JobTarget == JobTarget.Cloud)
             {
                 sb.AppendFormat("Online target: {0}", this.ExtendJobTarget.OnlineTarget).AppendLine();
@@ -114,7 +114,7 @@ namespace BIUCore.Models
             {
                 foreach (BackupSource source in this.SourceList)
                 {
-                    sb.AppendFormat("Source: {0}", source.SourcePath).AppendLine();
+                    sb.AppendFormat("Source: {0} ({1})", source.SourcePath, source.LogicalDisk).AppendLine();
                 }
             }
 

@@ -91,7 +91,6 @@ namespace BIUCore.Models
         public JobUIState UIState
         {
             get { return this.uiState; }
-            private set { this.Set(ref this.uiState, value, "UIState"); }
         }
 
         /// <summary>

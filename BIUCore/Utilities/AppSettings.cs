@@ -11,7 +11,6 @@ namespace Utilities
     public class AppSettings
     {
         private static readonly object instanceLock = new object();
-        private static readonly XmlSerializer serializer = new XmlSerializer(typeof(Setting[]), new XmlRootAttribute("Settings"));
         private static AppSettings instance;
 
         private readonly string filePath;
@@ -91,19 +90,11 @@ namespace Utilities
 
         private void Load()
         {
-            if (!File.Exists(filePath))
-            {
-                return;
-            }
-
             try
             {
-                using (FileStream stream = File.OpenRead(filePath))
+                foreach (Setting setting in BIUCore.Manager.XmlStore.Load<Setting[]>(filePath) ?? new Setting[0])
                 {
-                    foreach (Setting setting in (Setting[])serializer.Deserialize(stream))
-                    {
-                        values[setting.Key] = setting.Value;
-                    }
+                    values[setting.Key] = setting.Value;
                 }
             }
             catch (InvalidOperationException ex)
@@ -121,11 +112,7 @@ namespace Utilities
                 settings.Add(new Setting { Key = pair.Key, Value = pair.Value });
             }
 
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
-            using (FileStream stream = File.Create(filePath))
-            {
-                serializer.Serialize(stream, settings.ToArray());
-            }
+            BIUCore.Manager.XmlStore.Save(filePath, settings.ToArray());
         }
 
         public class Setting

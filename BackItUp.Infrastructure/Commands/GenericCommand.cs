@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace BackItUp.Infrastructure
 {
     /// <summary>
-    /// A command made of two callbacks. Without a CanExecuteCallback it can always execute.
+    /// A command made of two callbacks; WPF asks it again whenever it re-queries its commands.
     /// </summary>
     public class GenericCommand : ICommand
     {
@@ -20,15 +20,12 @@ namespace BackItUp.Infrastructure
 
         public bool CanExecute(object parameter)
         {
-            return CanExecuteCallback == null || CanExecuteCallback(parameter);
+            return CanExecuteCallback(parameter);
         }
 
         public void Execute(object parameter)
         {
-            if (ExecuteCallback != null)
-            {
-                ExecuteCallback(parameter);
-            }
+            ExecuteCallback(parameter);
         }
     }
 }

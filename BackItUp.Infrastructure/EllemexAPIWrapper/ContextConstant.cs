@@ -7,7 +7,6 @@ namespace BackItUp.Infrastructure.EllemexAPIWrapper
     {
         public enum OperationLevelOne
         {
-            None = 0,
             BackupType = 2,
             RunJob = 3,
             CancelJob = 4,

@@ -41,8 +41,9 @@ namespace BackItUp.Infrastructure.EllemexAPIWrapper
         }
 
         /// <summary>
-        /// The disc target is part of every edition: it is shown even while limited, so that its
-        /// licence check is met when it is chosen.
+        /// The disc target is shown while its limitation is not activated: choosing it meets the
+        /// activation check (SimpleActivateLicenseLimitation), which can only be reached when it is
+        /// shown. No licence here hides a feature.
         /// </summary>
         public bool IsVisibilityForODDUI()
         {
@@ -50,8 +51,8 @@ namespace BackItUp.Infrastructure.EllemexAPIWrapper
         }
 
         /// <summary>
-        /// Online storage is part of every edition: it is shown even while limited, so that its
-        /// licence check is met when it is used.
+        /// Online storage is shown while its limitation is not activated (IsEnabledForOnlineStorageFeature
+        /// says whether it is): using it meets the activation check. No licence here hides a feature.
         /// </summary>
         public bool IsVisibilityForOnlineStorageFeature()
         {

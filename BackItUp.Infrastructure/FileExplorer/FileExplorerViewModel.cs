@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using FileExplorer.Model;
+using Utilities.Common;
 
 namespace FileExplorer.ViewModel
 {
@@ -61,12 +61,11 @@ namespace FileExplorer.ViewModel
             {
                 foreach (string path in paths.Where(i => !string.IsNullOrEmpty(i)))
                 {
-                    string fullPath = Path.GetFullPath(path);
                     FileBase item = RootFolder;
-                    while (item != null && !IsSameOrUnder(item.FullPath, fullPath))
+                    while (item != null && !PathHelper.IsDirEqual(item.FullPath, path))
                     {
                         item.LoadChildren();
-                        item = item.Children.FirstOrDefault(i => IsSameOrUnder(fullPath, i.FullPath));
+                        item = item.Children.FirstOrDefault(i => PathHelper.IsDirEqual(i.FullPath, path) || PathHelper.IsSubDir(i.FullPath, path));
                     }
 
                     if (item != null)
@@ -99,19 +98,6 @@ namespace FileExplorer.ViewModel
                     AddCheckedPaths(child, result);
                 }
             }
-        }
-
-        private static bool IsSameOrUnder(string path, string folder)
-        {
-            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(folder))
-            {
-                return false;
-            }
-
-            string trimmedPath = path.TrimEnd(Path.DirectorySeparatorChar);
-            string trimmedFolder = folder.TrimEnd(Path.DirectorySeparatorChar);
-            return trimmedPath.Equals(trimmedFolder, StringComparison.OrdinalIgnoreCase)
-                || trimmedPath.StartsWith(trimmedFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

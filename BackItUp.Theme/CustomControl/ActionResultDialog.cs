@@ -13,15 +13,6 @@ namespace BackItUp.Theme.CustomControl
         public ActionResultDialog(BackupJob job)
         {
             this.Title = job.JobName;
-            if (Application.Current != null && Application.Current.MainWindow != null && Application.Current.MainWindow.IsVisible)
-            {
-                this.Owner = Application.Current.MainWindow;
-            }
-            else
-            {
-                this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            }
-
             JobError error = job.Error;
             string text = (error == null || error.ErrorCode == ErrorCode.Common_None)
                 ? ErrorCode.Common_None.ToString()

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -14,27 +13,35 @@ namespace BackItUp.Theme.CustomControl
         private const int WM_SYSCOMMAND = 0x0112;
         private const int SC_CLOSE = 0xF060;
 
-        private bool isClosing;
-
         public NormalWindow()
         {
-            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.SizeToContent = SizeToContent.WidthAndHeight;
             this.ResizeMode = ResizeMode.NoResize;
             this.ShowInTaskbar = false;
+            // Centred on the application's window while it is shown, else on the screen.
+            Window owner = Application.Current != null ? Application.Current.MainWindow : null;
+            if (owner != null && owner.IsVisible)
+            {
+                this.Owner = owner;
+                this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            }
+            else
+            {
+                this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            }
         }
 
         /// <summary>
-        /// The dialog's commands run only while it is not closing.
+        /// The dialog's commands can always run, as those of the view models.
         /// </summary>
         protected bool CanExcute()
         {
-            return !this.isClosing;
+            return true;
         }
 
         protected bool CanExcute(object parameter)
         {
-            return this.CanExcute();
+            return true;
         }
 
         /// <summary>
@@ -50,12 +57,6 @@ namespace BackItUp.Theme.CustomControl
             base.OnSourceInitialized(e);
             var source = (HwndSource)PresentationSource.FromVisual(this);
             source.AddHook(this.WindowProc);
-        }
-
-        protected override void OnClosing(CancelEventArgs e)
-        {
-            base.OnClosing(e);
-            this.isClosing = !e.Cancel;
         }
 
         private IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)

@@ -49,7 +49,6 @@ namespace BackItUp.Modules.Backup.Controls
         private EraseWindow window_Erase;
         private EraseProgressWindow window_EraseProgress;
         private WindowTaskDialog window_OnlineNotEnoughSpace;
-        private WindowTaskDialog window_MissingBackupTarget;
 
         private BIUCore.Native.ShowDialogResult lastWaitCDEndResult = BIUCore.Native.ShowDialogResult.Yes;
         private bool isLimitationDialogPopup;
@@ -552,7 +551,7 @@ namespace BackItUp.Modules.Backup.Controls
                 description = description.Replace("{0}", utility.TargetFolder);
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() =>
                 {
-                    bool? dialogResult = TaskDialogHelper.ShowTaskDialog(heading, description, yes, no, cancel, ref window_MissingBackupTarget);
+                    bool? dialogResult = TaskDialogHelper.ShowTaskDialog(heading, description, yes, no, cancel);
                     if (dialogResult == true)
                     {
                         // Set only when the user picks Retry. Otherwise the property keeps

@@ -201,7 +201,7 @@ namespace BackItUp.Modules.Backup.Controls
                     {
                         // The first argument is always empty here. The trimmed code is passed, and
                         // closing waits for the BindCloud notification.
-                        this.iCloud.SetToken(string.Empty, code.Trim());
+                        this.iCloud?.SetToken(string.Empty, code.Trim());
                     }
                 }
                 else

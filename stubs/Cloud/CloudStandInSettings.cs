@@ -1,3 +1,4 @@
+// Settings of the cloud stand-in: the folder of its accounts and files, and the loopback port of its pages.
 using System.Globalization;
 using System.IO;
 using Utilities;

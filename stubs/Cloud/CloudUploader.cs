@@ -10,22 +10,28 @@ namespace BIUCore.OnlineUploader
     public static class CloudUploader
     {
         /// <summary>
+        /// The account of a cloud plan, or null; a plan without a provider belongs to the vendor's
+        /// storage.
+        /// </summary>
+        public static IMyCloud FindCloud(BackupJob job)
+        {
+            OnlineTarget target = job.ExtendJobTarget == null ? OnlineTarget.Unknown : job.ExtendJobTarget.OnlineTarget;
+            if (CloudHelper.ToProvider(target) == CloudStorageProvider.None)
+            {
+                target = OnlineTarget.Ellemex;
+            }
+
+            return CloudManager.Instance.FindCloudByEmail(target, job.Option == null ? null : job.Option.OnlineUserEmail);
+        }
+
+        /// <summary>
         /// The folder a cloud plan's data goes to, made when missing: its target path, taken
-        /// relative to the cloud root, in the folder of the plan's account. A plan without a
-        /// provider belongs to the vendor's storage. Null when the account is not signed in here.
+        /// relative to the cloud root, in the folder of the plan's account. Null when the account
+        /// is not signed in here.
         /// </summary>
         public static string GetTargetFolder(BackupJob job)
         {
-            OnlineTarget target = job.ExtendJobTarget == null ? OnlineTarget.Unknown : job.ExtendJobTarget.OnlineTarget;
-            CloudStorageProvider provider = CloudHelper.ToProvider(target);
-            if (provider == CloudStorageProvider.None)
-            {
-                target = OnlineTarget.Ellemex;
-                provider = CloudStorageProvider.Ellemex;
-            }
-
-            string email = job.Option == null ? null : job.Option.OnlineUserEmail;
-            IMyCloud cloud = CloudManager.Instance.FindCloudByEmail(target, email);
+            IMyCloud cloud = FindCloud(job);
             if (!cloud.IsLogedIn())
             {
                 return null;
@@ -38,7 +44,7 @@ namespace BIUCore.OnlineUploader
                 relative = relative.Substring(root.Length);
             }
 
-            string folder = Path.Combine(CloudStandIn.Instance.GetAccountFolder(provider.ToString(), cloud.Email), relative.TrimStart('\\', '/'));
+            string folder = Path.Combine(CloudStandIn.Instance.GetAccountFolder(cloud.CloudProvider.ToString(), cloud.Email), relative.TrimStart('\\', '/'));
             Directory.CreateDirectory(folder);
             return folder;
         }

@@ -35,12 +35,15 @@ namespace BackItUp.OnlineService.Util
         /// </summary>
         public Uri GetLoginUri(string provider, string redirectUri)
         {
-            return GetPageUri("signin?provider=" + Uri.EscapeDataString(provider) + "&redirect_uri=" + Uri.EscapeDataString(redirectUri), false);
+            return GetPageUri("signin?provider=" + Uri.EscapeDataString(provider) + "&redirect_uri=" + Uri.EscapeDataString(redirectUri));
         }
 
-        public Uri GetPageUri(string pathAndQuery, bool isSecure)
+        /// <summary>
+        /// A page of the stand-in; it serves plain http on this machine only.
+        /// </summary>
+        public Uri GetPageUri(string pathAndQuery)
         {
-            return new Uri((isSecure ? "https" : "http") + "://localhost:" + Start() + "/" + pathAndQuery);
+            return new Uri("http://localhost:" + Start() + "/" + pathAndQuery);
         }
 
         private int Start()

@@ -15,11 +15,14 @@ namespace BIUCore.Manager
 {
     internal sealed partial class JobRunner
     {
+        /// <summary>
+        /// A run refused in a dialog, or stopped, is no failure: it ends with no error and writes nothing.
+        /// </summary>
         private ErrorCode RunDisc()
         {
             if (this.AskDisc(ActionEvent.ODD_CheckLimitation, LicenseLimitationId.BKUP_ODD_LIMITATION_ID.ToString(), null) == ShowDialogResult.Cancel)
             {
-                return ErrorCode.Common_Cancelled;
+                return ErrorCode.Common_None;
             }
 
             if (!string.IsNullOrEmpty(this.Job.TargetPath))
@@ -30,9 +33,6 @@ namespace BIUCore.Manager
             bool isSourceMissing;
             List<SourceFile> files = this.CollectFiles(out isSourceMissing);
             JobStatus status = this.Job.JobStatus;
-            status.TotalSize = files.Sum(f => f.Size);
-            status.RemainingSize = status.TotalSize;
-            status.TotalCount = files.Count;
 
             string stagingFolder = Path.Combine(Path.GetTempPath(), "BackItUpDisc", this.Job.JobId);
             if (Directory.Exists(stagingFolder))
@@ -59,7 +59,7 @@ namespace BIUCore.Manager
 
                 if (written == null || !this.WaitForDisc())
                 {
-                    return ErrorCode.Common_Cancelled;
+                    return ErrorCode.Common_None;
                 }
 
                 string disc = ODDBackupMethods.GetDiscFolder();
@@ -67,7 +67,7 @@ namespace BIUCore.Manager
                     && (this.AskDisc(ActionEvent.ODD_ShowDiscWarningWindow, string.Empty, null) == ShowDialogResult.Cancel
                         || this.AskDisc(ActionEvent.ODD_ShowEraseWindow, string.Empty, null) == ShowDialogResult.Cancel))
                 {
-                    return ErrorCode.Common_Cancelled;
+                    return ErrorCode.Common_None;
                 }
 
                 status.ODDBackupStep = ODDBackupStep.FilesBurn;
@@ -77,15 +77,7 @@ namespace BIUCore.Manager
                 status.BurningPhaseProgress = 100;
 
                 this.Job.DataPath = Path.Combine(disc, folderName);
-                this.restorePointManager.AddRestorePoint(new RestorePoint
-                {
-                    JobId = this.Job.JobId,
-                    JobName = this.Job.JobName,
-                    Time = DateTime.Now,
-                    DataPath = this.Job.IsSnapshotBackup ? Path.Combine(disc, folderName, Path.GetFileName(written)) : this.Job.DataPath,
-                    FileCount = files.Count,
-                    TotalSize = status.TotalSize
-                });
+                this.AddRestorePoint(this.Job.IsSnapshotBackup ? Path.Combine(disc, folderName, Path.GetFileName(written)) : this.Job.DataPath);
             }
             finally
             {

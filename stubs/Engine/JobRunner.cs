@@ -8,7 +8,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BackItUp.OnlineService;
 using BIUCore.Cloud;
 using BIUCore.Error;
 using BIUCore.Event;
@@ -143,21 +142,18 @@ namespace BIUCore.Manager
 
             bool isSourceMissing;
             List<SourceFile> files = this.CollectFiles(out isSourceMissing);
-            long totalSize = files.Sum(f => f.Size);
-            this.Job.JobStatus.TotalSize = totalSize;
-            this.Job.JobStatus.RemainingSize = totalSize;
-            this.Job.JobStatus.TotalCount = files.Count;
+            long totalSize = this.Job.JobStatus.TotalSize;
 
             if (this.Job.JobTarget == JobTarget.Cloud)
             {
-                IMyCloud cloud = this.FindCloud();
+                IMyCloud cloud = CloudUploader.FindCloud(this.Job);
                 if (cloud.TotalSize - cloud.UsedSpace < totalSize)
                 {
                     this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Async, ActionEvent.Common_ShowDialog, new CommonDialogActionUtility(ErrorCode.cloud_not_enough_space, this.Job)));
                     return ErrorCode.cloud_not_enough_space;
                 }
             }
-            else if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(target))).AvailableFreeSpace < totalSize)
+            else if (!new Uri(Path.GetFullPath(target)).IsUnc && new DriveInfo(Path.GetPathRoot(Path.GetFullPath(target))).AvailableFreeSpace < totalSize)
             {
                 ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, totalSize.ToString()) };
                 this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowNotEnoughSpaceDialog, utility));
@@ -173,21 +169,13 @@ namespace BIUCore.Manager
             string writtenPath = this.Job.IsSnapshotBackup
                 ? this.WriteArchive(files, Path.Combine(this.Job.DataPath, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip"))
                 : this.WriteCopy(files, this.Job.DataPath);
+            // A stopped run is no failure: it leaves no error and no restore point.
             if (writtenPath == null)
             {
-                return ErrorCode.Common_Cancelled;
+                return ErrorCode.Common_None;
             }
 
-            this.restorePointManager.AddRestorePoint(new RestorePoint
-            {
-                JobId = this.Job.JobId,
-                JobName = this.Job.JobName,
-                Time = DateTime.Now,
-                DataPath = writtenPath,
-                FileCount = files.Count,
-                TotalSize = totalSize
-            });
-
+            this.AddRestorePoint(writtenPath);
             return isSourceMissing ? ErrorCode.Common_SourceNotFound : ErrorCode.Common_None;
         }
 
@@ -218,7 +206,7 @@ namespace BIUCore.Manager
         /// </summary>
         private string WriteArchive(List<SourceFile> files, string zipPath)
         {
-            CompressionLevel level = this.Job.Option == null || this.Job.Option.CompressLevel == CompressLevel.level_store
+            CompressionLevel level = this.Job.Option == null || !this.Job.Option.IsArchive || this.Job.Option.CompressLevel == CompressLevel.level_store
                 ? CompressionLevel.NoCompression
                 : this.Job.Option.CompressLevel == CompressLevel.level_fast ? CompressionLevel.Fastest : CompressionLevel.Optimal;
             Progress progress = new Progress(this.Job.JobStatus);
@@ -247,8 +235,22 @@ namespace BIUCore.Manager
             return zipPath;
         }
 
+        private void AddRestorePoint(string dataPath)
+        {
+            this.restorePointManager.AddRestorePoint(new RestorePoint
+            {
+                JobId = this.Job.JobId,
+                JobName = this.Job.JobName,
+                Time = DateTime.Now,
+                DataPath = dataPath,
+                FileCount = this.Job.JobStatus.TotalCount,
+                TotalSize = this.Job.JobStatus.TotalSize
+            });
+        }
+
         /// <summary>
-        /// The files of the plan's sources, each with its path under the source's own name.
+        /// The files of the plan's sources, each with its path under the source's own name; their
+        /// count and size go to the plan's status.
         /// </summary>
         private List<SourceFile> CollectFiles(out bool isSourceMissing)
         {
@@ -281,21 +283,10 @@ namespace BIUCore.Manager
                 }
             }
 
+            this.Job.JobStatus.TotalSize = files.Sum(f => f.Size);
+            this.Job.JobStatus.RemainingSize = this.Job.JobStatus.TotalSize;
+            this.Job.JobStatus.TotalCount = files.Count;
             return files;
-        }
-
-        /// <summary>
-        /// The account of a cloud plan; a plan without a provider belongs to the vendor's storage.
-        /// </summary>
-        private IMyCloud FindCloud()
-        {
-            OnlineTarget onlineTarget = this.Job.ExtendJobTarget == null ? OnlineTarget.Unknown : this.Job.ExtendJobTarget.OnlineTarget;
-            if (CloudHelper.ToProvider(onlineTarget) == CloudStorageProvider.None)
-            {
-                onlineTarget = OnlineTarget.Ellemex;
-            }
-
-            return CloudManager.Instance.FindCloudByEmail(onlineTarget, this.Job.Option == null ? null : this.Job.Option.OnlineUserEmail);
         }
 
         private static string GetSafeName(string name)

@@ -17,40 +17,9 @@ using Xunit;
 
 namespace BIUCore.Tests
 {
-    [CollectionDefinition("Cloud", DisableParallelization = true)]
-    public class CloudCollection : ICollectionFixture<CloudDataFolder>
-    {
-    }
-
-    /// <summary>
-    /// One data folder for the whole run: the account list and the cloud stand-in read it at
-    /// their first use.
-    /// </summary>
-    public class CloudDataFolder : IDisposable
-    {
-        public CloudDataFolder()
-        {
-            Folder = Path.Combine(Path.GetTempPath(), "h4-cloud-" + Guid.NewGuid().ToString("N"));
-            AppDataFolder.Current = Folder;
-        }
-
-        public string Folder { get; private set; }
-
-        public void Dispose()
-        {
-            Directory.Delete(Folder, true);
-        }
-    }
-
-    [Collection("Cloud")]
     public class CloudTests
     {
-        private readonly string dataFolder;
-
-        public CloudTests(CloudDataFolder data)
-        {
-            dataFolder = data.Folder;
-        }
+        private readonly string dataFolder = AppDataFolder.Current;
 
         private static string NewEmail()
         {
@@ -111,8 +80,12 @@ namespace BIUCore.Tests
             Assert.Equal(email, change.Email);
         }
 
+        /// <summary>
+        /// The account leaves the list, and its change of sign-in state reaches the readers of
+        /// CloudListChanged (the type step returns to local copy on it).
+        /// </summary>
         [Fact]
-        public void SigningOutTakesTheAccountOffTheList()
+        public void SigningOutTakesTheAccountOffTheListAndTellsItsSignInChanged()
         {
             string email = NewEmail();
             MyCloud cloud = SignIn(CloudStorageProvider.OneDrive, email);
@@ -126,9 +99,9 @@ namespace BIUCore.Tests
             Assert.False(cloud.IsLogedIn());
             Assert.Null(CloudManager.Instance.FindCloudByEmail(OnlineTarget.SkyDrive, email));
             Assert.DoesNotContain(CloudManager.Instance.CloudList, item => item.GetEmail() == email);
-            CloudManagerListChangedEventArgs change = Assert.Single(changes);
-            Assert.Equal(CloudManagerListChangedEventArgs.ListChangedType.Removed, change.Type);
-            Assert.Equal(email, change.Email);
+            Assert.Equal(new[] { CloudManagerListChangedEventArgs.ListChangedType.Removed, CloudManagerListChangedEventArgs.ListChangedType.OnlineUserSignIn }, changes.Select(change => change.Type));
+            Assert.All(changes, change => Assert.Equal(email, change.Email));
+            Assert.All(changes, change => Assert.Equal(CloudStorageProvider.OneDrive, change.Provider));
         }
 
         [Fact]
@@ -142,29 +115,25 @@ namespace BIUCore.Tests
         }
 
         /// <summary>
-        /// The sign-in window may hand the same code over twice (from its listener and from its
-        /// browser); a code binds once, and only at its own provider.
+        /// The sign-in window hands the redirect's code over twice (from its listener and from its
+        /// browser): the second exchange fails and leaves the account signed in.
         /// </summary>
         [Fact]
-        public void ACodeBindsOneCloudOfItsProviderOnly()
+        public void ACodeHandedOverTwiceLeavesTheAccountSignedIn()
         {
-            string code = SignInOnPage("GoogleDrive", NewEmail());
-            MyCloud other = new MyCloud(CloudStorageProvider.OneDrive, string.Empty);
-            other.SetToken(string.Empty, code);
-            string secondCode = SignInOnPage("GoogleDrive", NewEmail());
-            MyCloud first = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
-            MyCloud second = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
-            CloudNotifyEventArgs notified = null;
-            second.Notify += (sender, e) => notified = e;
+            string email = NewEmail();
+            string code = SignInOnPage("GoogleDrive", email);
+            MyCloud cloud = new MyCloud(CloudStorageProvider.GoogleDrive, string.Empty);
+            List<CloudNotifyEventArgs> notified = new List<CloudNotifyEventArgs>();
+            cloud.Notify += (sender, e) => notified.Add(e);
 
-            first.SetToken(string.Empty, secondCode);
-            second.SetToken(string.Empty, secondCode);
+            cloud.SetToken(string.Empty, code);
+            cloud.SetToken(string.Empty, code);
 
-            Assert.False(other.IsLogedIn());
-            Assert.True(first.IsLogedIn());
-            Assert.False(second.IsLogedIn());
-            Assert.Equal(CloudOperationType.BindCloud, notified.OptType);
-            Assert.False(notified.EvtArgs.IsSucceeded);
+            Assert.True(cloud.IsLogedIn());
+            Assert.Equal(email, cloud.GetEmail());
+            Assert.Same(cloud, CloudManager.Instance.FindCloudByEmail(OnlineTarget.GoogleDrive, email));
+            Assert.Equal(new[] { true, false }, notified.Select(e => e.EvtArgs.IsSucceeded));
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace BIUCore.Tests
             return folder;
         }
 
-        private static void WaitForEnd(BackupJob job)
+        internal static void WaitForEnd(BackupJob job)
         {
             DateTime limit = DateTime.Now.AddSeconds(30);
             while ((job.GetIsJobRealRunning() || Manager.RunningJob != null) && DateTime.Now < limit)
@@ -116,7 +116,7 @@ namespace BIUCore.Tests
         /// <summary>
         /// The first plan is the default and leads the list; SetDefault moves it; deleting as the
         /// list does (JobListViewModel.OnDeleteJob, OnAfterJobDeleted) passes it on, and to null
-        /// after the last plan.
+        /// after the last plan; a default deleted elsewhere gives way to the next new plan.
         /// </summary>
         [Fact]
         public void DefaultPlanRules()
@@ -133,6 +133,10 @@ namespace BIUCore.Tests
             this.DeleteAsTheListDoes(a);
             Assert.Null(Manager.DefaultBackupJob);
             Assert.Empty(Manager.SortedBackupJobList);
+
+            // Signing out deletes a cloud plan without the list: the next new plan is the default.
+            Manager.DeleteBackupJob(this.AddPlan("C"));
+            Assert.Same(this.AddPlan("D"), Manager.DefaultBackupJob);
         }
 
         private void DeleteAsTheListDoes(BackupJob job)
@@ -234,6 +238,7 @@ namespace BIUCore.Tests
             string target = this.MakeFolder("target");
             BackupJob job = this.AddPlan("Pics", target, source);
             job.ExtendJobTarget.IsCopyBackup = false;
+            job.Option.IsArchive = true;
             job.Option.CompressLevel = CompressLevel.level_high;
 
             Manager.ForceStart(job);
@@ -243,6 +248,7 @@ namespace BIUCore.Tests
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
                 Assert.Equal(new[] { "pics/f1.bin", "pics/sub/f0.bin", "pics/sub/f2.bin" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+                Assert.All(archive.Entries, e => Assert.True(e.CompressedLength < e.Length));
             }
 
             Assert.Equal(zip, Assert.Single(DataManager.RestorePointManager.GetRestorePoints(job)).DataPath);
@@ -285,7 +291,7 @@ namespace BIUCore.Tests
 
         /// <summary>
         /// The list's cancel (ForceStop with a callback) during a run: the run ends early, without
-        /// a restore point, and the callback comes after the end.
+        /// a restore point or an error marker, and the callback comes after the end.
         /// </summary>
         [Fact]
         public void CancelStopsTheRunAndCallsBack()
@@ -312,9 +318,32 @@ namespace BIUCore.Tests
             Assert.True(calledBack.Wait(TimeSpan.FromSeconds(30)));
             Assert.False(wasRunningAtCallback);
             Assert.Null(Manager.RunningJob);
-            Assert.Equal(ErrorCode.Common_Cancelled, job.Error.ErrorCode);
+            Assert.Equal(ErrorCode.Common_None, job.Error.ErrorCode);
             Assert.True(job.JobStatus.FinishedCount < 40);
             Assert.Empty(DataManager.RestorePointManager.GetRestorePoints(job));
+        }
+
+        /// <summary>
+        /// The list's error button (HandleSpecialError): an error with its own dialog is asked of
+        /// the manager's listeners; any other error is left to the result dialog.
+        /// </summary>
+        [Fact]
+        public void SpecialErrorAsksForItsDialog()
+        {
+            BackupJob job = this.AddPlan("Docs");
+            List<ShowDialogEventArgs> requests = new List<ShowDialogEventArgs>();
+            Manager.ShowDialog += (s, e) => requests.Add(e);
+
+            job.Error = new JobError { ErrorCode = ErrorCode.Common_TargetNotFound };
+            Assert.False(job.HandleSpecialError());
+            job.Error = new JobError { ErrorCode = ErrorCode.cloud_not_enough_space };
+            Assert.True(job.HandleSpecialError());
+
+            ShowDialogEventArgs request = Assert.Single(requests);
+            Assert.Equal(ActionEvent.Common_ShowDialog, request.ActionEvent);
+            CommonDialogActionUtility utility = Assert.IsType<CommonDialogActionUtility>(request.ActionUtility);
+            Assert.Equal(ErrorCode.cloud_not_enough_space, utility.ErrCode);
+            Assert.Same(job, utility.CurJob);
         }
 
         /// <summary>

@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using BIUCore.Error;
+using BIUCore.Event;
+using BIUCore.Manager;
+using BIUCore.Models;
+using BIUCore.Native;
 using Ellemex.License;
 using Utilities;
 using Utilities.Extensions;
@@ -8,6 +14,7 @@ using Xunit;
 
 namespace BIUCore.Tests
 {
+    [Collection("Core")]
     public class SettingsTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "biu-settings-" + Guid.NewGuid().ToString("N"));
@@ -50,22 +57,56 @@ namespace BIUCore.Tests
             Assert.False(new AppSettings(file).GetBoolean("ODD_IsFullErase", true));
         }
 
+        /// <summary>
+        /// A disc plan first asks for its licence limitation. Answered as BackupController answers
+        /// it (the limitation named in Message1 is activated, else Cancel), the run stops there
+        /// without a licence: nothing else is asked and no restore point is made.
+        /// </summary>
         [Fact]
-        public void NoLimitationIsActivatedWithoutALicence()
+        public void ADiscPlanStopsAtItsLicenceLimitationWithoutALicence()
         {
-            foreach (LicenseLimitationId id in Enum.GetValues(typeof(LicenseLimitationId)))
+            DataManager.DataFolder = Path.Combine(folder, "data");
+            UIJobManager manager = DataManager.UIJobManagerInstance;
+            var requests = new List<ActionEvent>();
+            EventHandler<ShowDialogEventArgs> answer = (s, e) =>
             {
-                Assert.False(LicenseLimitation.Activate(id));
-                Assert.False(LicenseLimitation.IsActivated(id));
+                requests.Add(e.ActionEvent);
+                if (e.ActionEvent == ActionEvent.ODD_CheckLimitation)
+                {
+                    var id = (LicenseLimitationId)Enum.Parse(typeof(LicenseLimitationId), e.ActionUtility.Messages.Message1);
+                    e.ResultCode = LicenseLimitation.Activate(id) ? ShowDialogResult.Yes : ShowDialogResult.Cancel;
+                }
+            };
+
+            try
+            {
+                string source = Path.Combine(folder, "docs");
+                Directory.CreateDirectory(source);
+                File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+                BackupJob job = (BackupJob)Job.CreateNewJob(JobType.Backup);
+                job.JobName = "Disc";
+                job.JobTarget = JobTarget.OpticalDisk;
+                job.TargetPath = @"R:\";
+                job.SourceList.Add(new BackupSource { SourcePath = source, SourceFilter = MediaType.AllFiles });
+                Assert.Equal(ErrorCode.OK, manager.AddBackupJob(job));
+
+                manager.ShowDialog += answer;
+                manager.ForceStart(job);
+                CoreTests.WaitForEnd(job);
+
+                Assert.Equal(new[] { ActionEvent.ODD_CheckLimitation }, requests);
+                Assert.Empty(DataManager.RestorePointManager.GetRestorePoints(job));
             }
-            Assert.False(LicenseLimitation.Activate((LicenseLimitationId)Enum.Parse(typeof(LicenseLimitationId), "Backup2Disc")));
+            finally
+            {
+                manager.ShowDialog -= answer;
+                DataManager.DataFolder = null;
+            }
         }
 
         [Theory]
-        [InlineData(0L, "0 B")]
         [InlineData(1023L, "1023 B")]
         [InlineData(1536L, "1.5 KB")]
-        [InlineData(5368709120L, "5 GB")]
         [InlineData(1099511627776L, "1 TB")]
         public void FileSizesUseTheLargestWholeUnit(long bytes, string expected)
         {

@@ -1,7 +1,7 @@
 // Texts and images of the application. The table is Utilities/Common/Resources.txt, embedded in this
 // assembly; it is the only place where IDS_ texts are written. IMG_ entries name an image under
 // Resources/Images. The IDS_ texts are also put into the application's resources, so XAML
-// ({DynamicResource IDS_...}) and the theme (Application.Current.TryFindResource(key)) reach them by key.
+// ({DynamicResource IDS_...}) reaches them by key.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;

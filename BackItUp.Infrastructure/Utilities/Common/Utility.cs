@@ -14,11 +14,12 @@ namespace Utilities.Common
     public static class Utility
     {
         /// <summary>
-        /// The product variant the licence grants. 1 is the paid variant (see GetVariant's callers).
+        /// The product variant the licence grants. Home (1) is the paid variant, which shows no pro
+        /// badges (BackupOptionViewModel.IsEnabledProOverlayByVariant, UserControlTargets.IsNetworkProFeature).
         /// </summary>
         public enum VariantType
         {
-            Home = 0,
+            Home = 1,
             Trial = 2,
         }
 
@@ -166,7 +167,7 @@ namespace Utilities.Common
         }
 
         /// <summary>
-        /// True when the system can use GPT disks: Windows Vista and later, and 64-bit Windows.
+        /// True when the system can use GPT disks: Windows Vista and later, or a 64-bit Windows.
         /// </summary>
         public static bool IsGPTSupported()
         {

@@ -17,27 +17,12 @@ namespace Microsoft.Practices.Prism.Commands
 
         public event EventHandler CanExecuteChanged;
 
-        public void RaiseCanExecuteChanged()
-        {
-            this.CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        bool ICommand.CanExecute(object parameter)
+        public bool CanExecute(object parameter)
         {
             return this.canExecuteMethod(parameter);
         }
 
-        void ICommand.Execute(object parameter)
-        {
-            this.executeMethod(parameter);
-        }
-
-        protected bool CanExecute(object parameter)
-        {
-            return this.canExecuteMethod(parameter);
-        }
-
-        protected void Execute(object parameter)
+        public void Execute(object parameter)
         {
             this.executeMethod(parameter);
         }
@@ -54,16 +39,6 @@ namespace Microsoft.Practices.Prism.Commands
             : base(o => executeMethod(), o => canExecuteMethod())
         {
         }
-
-        public void Execute()
-        {
-            base.Execute(null);
-        }
-
-        public bool CanExecute()
-        {
-            return base.CanExecute(null);
-        }
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
@@ -76,16 +51,6 @@ namespace Microsoft.Practices.Prism.Commands
         public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
             : base(o => executeMethod(Cast(o)), o => canExecuteMethod(Cast(o)))
         {
-        }
-
-        public void Execute(T parameter)
-        {
-            base.Execute(parameter);
-        }
-
-        public bool CanExecute(T parameter)
-        {
-            return base.CanExecute(parameter);
         }
 
         private static T Cast(object parameter)

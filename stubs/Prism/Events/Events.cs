@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -12,8 +11,7 @@ namespace Microsoft.Practices.Prism.Events
     public enum ThreadOption
     {
         PublisherThread,
-        UIThread,
-        BackgroundThread
+        UIThread
     }
 
     public interface IEventAggregator
@@ -46,80 +44,42 @@ namespace Microsoft.Practices.Prism.Events
         }
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public abstract class EventBase
     {
         /// <summary>The dispatcher that ThreadOption.UIThread handlers run on; null runs them on the publisher's thread.</summary>
         public Dispatcher UIDispatcher { get; set; }
-
-        public virtual void Unsubscribe(SubscriptionToken token)
-        {
-            this.RemoveWhere(s => s.Token == token);
-        }
-
-        internal abstract void RemoveWhere(Func<ISubscription, bool> match);
-
-        internal interface ISubscription
-        {
-            SubscriptionToken Token { get; }
-        }
     }
 
     public class CompositePresentationEvent<TPayload> : EventBase
     {
         private readonly List<Subscription> subscriptions = new List<Subscription>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
+        public void Subscribe(Action<TPayload> action, ThreadOption threadOption)
         {
-            return this.Subscribe(action, ThreadOption.PublisherThread);
+            this.Subscribe(action, threadOption, false);
         }
 
-        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
-        {
-            return this.Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-        }
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption)
-        {
-            return this.Subscribe(action, threadOption, false);
-        }
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
-        {
-            return this.Subscribe(action, threadOption, keepSubscriberReferenceAlive, null);
-        }
-
-        public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Predicate<TPayload> filter)
+        public void Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
         {
             if (action == null)
             {
                 throw new ArgumentNullException(nameof(action));
             }
-            var subscription = new Subscription(action, keepSubscriberReferenceAlive, filter, threadOption);
             lock (this.subscriptions)
             {
-                this.subscriptions.Add(subscription);
-            }
-            return subscription.Token;
-        }
-
-        public virtual void Unsubscribe(Action<TPayload> subscriber)
-        {
-            this.RemoveWhere(s => ((Subscription)s).Matches(subscriber));
-        }
-
-        public virtual bool Contains(Action<TPayload> subscriber)
-        {
-            lock (this.subscriptions)
-            {
-                return this.subscriptions.Any(s => s.Matches(subscriber));
+                this.subscriptions.Add(new Subscription(action, keepSubscriberReferenceAlive, threadOption));
             }
         }
 
-        public virtual void Publish(TPayload payload)
+        public void Unsubscribe(Action<TPayload> subscriber)
+        {
+            lock (this.subscriptions)
+            {
+                this.subscriptions.RemoveAll(s => s.Matches(subscriber));
+            }
+        }
+
+        public void Publish(TPayload payload)
         {
             List<Subscription> current;
             lock (this.subscriptions)
@@ -131,47 +91,28 @@ namespace Microsoft.Practices.Prism.Events
             foreach (var subscription in current)
             {
                 var action = subscription.GetAction();
-                if (action == null || (subscription.Filter != null && !subscription.Filter(payload)))
+                if (action == null)
                 {
                     continue;
                 }
-                switch (subscription.ThreadOption)
+                if (subscription.ThreadOption == ThreadOption.UIThread && this.UIDispatcher != null)
                 {
-                    case ThreadOption.UIThread:
-                        if (this.UIDispatcher != null)
-                        {
-                            this.UIDispatcher.BeginInvoke(action, payload);
-                        }
-                        else
-                        {
-                            action(payload);
-                        }
-                        break;
-                    case ThreadOption.BackgroundThread:
-                        ThreadPool.QueueUserWorkItem(o => action(payload));
-                        break;
-                    default:
-                        action(payload);
-                        break;
+                    this.UIDispatcher.BeginInvoke(action, payload);
+                }
+                else
+                {
+                    action(payload);
                 }
             }
         }
 
-        internal override void RemoveWhere(Func<ISubscription, bool> match)
-        {
-            lock (this.subscriptions)
-            {
-                this.subscriptions.RemoveAll(s => match(s));
-            }
-        }
-
-        private sealed class Subscription : ISubscription
+        private sealed class Subscription
         {
             private readonly Action<TPayload> strongAction;
             private readonly WeakReference weakTarget;
             private readonly MethodInfo method;
 
-            public Subscription(Action<TPayload> action, bool keepAlive, Predicate<TPayload> filter, ThreadOption threadOption)
+            public Subscription(Action<TPayload> action, bool keepAlive, ThreadOption threadOption)
             {
                 // Like Prism, a subscriber is held weakly unless asked otherwise; a static handler has no target to lose.
                 if (keepAlive || action.Target == null)
@@ -183,14 +124,8 @@ namespace Microsoft.Practices.Prism.Events
                     this.weakTarget = new WeakReference(action.Target);
                     this.method = action.Method;
                 }
-                this.Filter = filter;
                 this.ThreadOption = threadOption;
-                this.Token = new SubscriptionToken();
             }
-
-            public SubscriptionToken Token { get; private set; }
-
-            public Predicate<TPayload> Filter { get; private set; }
 
             public ThreadOption ThreadOption { get; private set; }
 

@@ -11,8 +11,7 @@ namespace Microsoft.Practices.Prism.Modularity
 
     public enum InitializationMode
     {
-        WhenAvailable,
-        OnDemand
+        WhenAvailable
     }
 }
 
@@ -20,20 +19,17 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
 {
     using Microsoft.Practices.Prism.Modularity;
 
-    [MetadataAttribute]
+    /// <summary>
+    /// Exports the module as IModule; the host initialises every IModule it composes (the module's own type, mode and
+    /// dependencies are what a shell's module catalog would order them by).
+    /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public class ModuleExportAttribute : ExportAttribute
     {
         public ModuleExportAttribute(Type moduleType)
             : base(typeof(IModule))
         {
-            this.ModuleName = moduleType.Name;
-            this.ModuleType = moduleType;
         }
-
-        public string ModuleName { get; private set; }
-
-        public Type ModuleType { get; private set; }
 
         public InitializationMode InitializationMode { get; set; }
 

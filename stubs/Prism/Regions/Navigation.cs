@@ -61,19 +61,6 @@ namespace Microsoft.Practices.Prism.Regions
         public Exception Error { get; private set; }
     }
 
-    public static class NavigationAsyncExtensions
-    {
-        public static void RequestNavigate(this INavigateAsync navigation, Uri target)
-        {
-            navigation.RequestNavigate(target, nr => { });
-        }
-
-        public static void RequestNavigate(this INavigateAsync navigation, string target)
-        {
-            navigation.RequestNavigate(new Uri(target, UriKind.RelativeOrAbsolute), nr => { });
-        }
-    }
-
     public interface IRegionNavigationService : INavigateAsync
     {
         IRegion Region { get; }
@@ -113,11 +100,11 @@ namespace Microsoft.Practices.Prism.Regions
                 {
                     InvokeOnNavigationAware(activeView, n => n.OnNavigatedFrom(navigationContext));
                 }
-                var view = GetContentLoader().LoadContent(this.Region, navigationContext);
+                var view = ServiceLocator.Current.GetInstance<IRegionNavigationContentLoader>().LoadContent(this.Region, navigationContext);
                 if (view != null)
                 {
                     this.Region.Activate(view);
-                    this.journal.RecordNavigation(new RegionNavigationJournalEntry { Uri = target });
+                    this.journal.RecordNavigation(target);
                     InvokeOnNavigationAware(view, n => n.OnNavigatedTo(navigationContext));
                 }
                 result = new NavigationResult(navigationContext, view != null);
@@ -143,16 +130,13 @@ namespace Microsoft.Practices.Prism.Regions
                 invocation(dataContextAware);
             }
         }
-
-        /// <summary>The content loader the container exports, if any; else the default one that asks the service locator for the view by name.</summary>
-        private static IRegionNavigationContentLoader GetContentLoader()
-        {
-            var exported = ServiceLocator.Current.GetAllInstances<IRegionNavigationContentLoader>().FirstOrDefault();
-            return exported ?? new RegionNavigationContentLoader();
-        }
     }
 
-    public class RegionNavigationContentLoader : IRegionNavigationContentLoader
+    /// <summary>
+    /// Finds the view a navigation names among the region's views (one that accepts it as target), else creates one;
+    /// the container exports the loader that knows how views are named and created.
+    /// </summary>
+    public abstract class RegionNavigationContentLoader : IRegionNavigationContentLoader
     {
         public object LoadContent(IRegion region, NavigationContext navigationContext)
         {
@@ -170,10 +154,7 @@ namespace Microsoft.Practices.Prism.Regions
             return view;
         }
 
-        protected virtual object CreateNewRegionItem(string candidateTargetContract)
-        {
-            return ServiceLocator.Current.GetInstance<object>(candidateTargetContract);
-        }
+        protected abstract object CreateNewRegionItem(string candidateTargetContract);
 
         protected virtual IEnumerable<object> GetCandidatesFromRegion(IRegion region, string candidateNavigationContract)
         {
@@ -189,64 +170,37 @@ namespace Microsoft.Practices.Prism.Regions
 
         private static string GetContract(Uri uri)
         {
-            var text = uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString;
+            var text = uri.OriginalString;
             var queryStart = text.IndexOf('?');
             return (queryStart >= 0 ? text.Substring(0, queryStart) : text).Trim('/');
         }
-    }
-
-    public interface IRegionNavigationJournalEntry
-    {
-        Uri Uri { get; set; }
-    }
-
-    public class RegionNavigationJournalEntry : IRegionNavigationJournalEntry
-    {
-        public Uri Uri { get; set; }
     }
 
     public interface IRegionNavigationJournal
     {
         bool CanGoBack { get; }
 
-        bool CanGoForward { get; }
-
-        IRegionNavigationJournalEntry CurrentEntry { get; }
-
-        INavigateAsync NavigationTarget { get; }
-
         void GoBack();
-
-        void GoForward();
-
-        void RecordNavigation(IRegionNavigationJournalEntry entry);
 
         void Clear();
     }
 
+    /// <summary>The Uris a region was navigated to; GoBack navigates to the one before the current.</summary>
     public class RegionNavigationJournal : IRegionNavigationJournal
     {
-        private readonly Stack<IRegionNavigationJournalEntry> backStack = new Stack<IRegionNavigationJournalEntry>();
-        private readonly Stack<IRegionNavigationJournalEntry> forwardStack = new Stack<IRegionNavigationJournalEntry>();
+        private readonly Stack<Uri> backStack = new Stack<Uri>();
+        private readonly INavigateAsync navigationTarget;
+        private Uri currentEntry;
         private bool isNavigatingInternal;
 
         public RegionNavigationJournal(INavigateAsync navigationTarget)
         {
-            this.NavigationTarget = navigationTarget;
+            this.navigationTarget = navigationTarget;
         }
-
-        public INavigateAsync NavigationTarget { get; private set; }
-
-        public IRegionNavigationJournalEntry CurrentEntry { get; private set; }
 
         public bool CanGoBack
         {
             get { return this.backStack.Count > 0; }
-        }
-
-        public bool CanGoForward
-        {
-            get { return this.forwardStack.Count > 0; }
         }
 
         public void GoBack()
@@ -256,73 +210,41 @@ namespace Microsoft.Practices.Prism.Regions
                 return;
             }
             var entry = this.backStack.Peek();
-            this.InternalNavigate(entry, succeeded =>
-            {
-                if (succeeded)
-                {
-                    if (this.CurrentEntry != null)
-                    {
-                        this.forwardStack.Push(this.CurrentEntry);
-                    }
-                    this.backStack.Pop();
-                    this.CurrentEntry = entry;
-                }
-            });
-        }
-
-        public void GoForward()
-        {
-            if (!this.CanGoForward)
-            {
-                return;
-            }
-            var entry = this.forwardStack.Peek();
-            this.InternalNavigate(entry, succeeded =>
-            {
-                if (succeeded)
-                {
-                    if (this.CurrentEntry != null)
-                    {
-                        this.backStack.Push(this.CurrentEntry);
-                    }
-                    this.forwardStack.Pop();
-                    this.CurrentEntry = entry;
-                }
-            });
-        }
-
-        public void RecordNavigation(IRegionNavigationJournalEntry entry)
-        {
-            if (this.isNavigatingInternal)
-            {
-                return;
-            }
-            if (this.CurrentEntry != null)
-            {
-                this.backStack.Push(this.CurrentEntry);
-            }
-            this.forwardStack.Clear();
-            this.CurrentEntry = entry;
-        }
-
-        public void Clear()
-        {
-            this.CurrentEntry = null;
-            this.backStack.Clear();
-            this.forwardStack.Clear();
-        }
-
-        private void InternalNavigate(IRegionNavigationJournalEntry entry, Action<bool> callback)
-        {
             this.isNavigatingInternal = true;
             try
             {
-                this.NavigationTarget.RequestNavigate(entry.Uri, nr => callback(nr.Result == true));
+                this.navigationTarget.RequestNavigate(entry, nr =>
+                {
+                    if (nr.Result == true)
+                    {
+                        this.backStack.Pop();
+                        this.currentEntry = entry;
+                    }
+                });
             }
             finally
             {
                 this.isNavigatingInternal = false;
             }
+        }
+
+        public void Clear()
+        {
+            this.currentEntry = null;
+            this.backStack.Clear();
+        }
+
+        internal void RecordNavigation(Uri entry)
+        {
+            if (this.isNavigatingInternal)
+            {
+                return;
+            }
+            if (this.currentEntry != null)
+            {
+                this.backStack.Push(this.currentEntry);
+            }
+            this.currentEntry = entry;
         }
     }
 }

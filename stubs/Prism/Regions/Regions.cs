@@ -14,43 +14,26 @@ namespace Microsoft.Practices.Prism.Regions
         IRegionCollection Regions { get; }
     }
 
-    public interface IRegionCollection : IEnumerable<IRegion>
+    public interface IRegionCollection
     {
         IRegion this[string regionName] { get; }
 
         void Add(IRegion region);
-
-        bool ContainsRegionWithName(string regionName);
-    }
-
-    public interface IViewsCollection : IEnumerable<object>
-    {
-        bool Contains(object value);
     }
 
     public interface IRegion : INavigateAsync
     {
         string Name { get; }
 
-        IRegionManager RegionManager { get; set; }
+        IEnumerable<object> Views { get; }
 
-        IViewsCollection Views { get; }
+        IEnumerable<object> ActiveViews { get; }
 
-        IViewsCollection ActiveViews { get; }
-
-        IRegionNavigationService NavigationService { get; }
-
-        IRegionManager Add(object view);
-
-        IRegionManager Add(object view, string viewName);
+        void Add(object view);
 
         void Remove(object view);
 
         void Activate(object view);
-
-        void Deactivate(object view);
-
-        object GetView(string viewName);
     }
 
     public class RegionManager : IRegionManager
@@ -62,7 +45,7 @@ namespace Microsoft.Practices.Prism.Regions
 
         public RegionManager()
         {
-            this.regions = new RegionCollection(this);
+            this.regions = new RegionCollection();
         }
 
         public IRegionCollection Regions
@@ -73,11 +56,6 @@ namespace Microsoft.Practices.Prism.Regions
         public static void SetRegionName(DependencyObject element, string regionName)
         {
             element.SetValue(RegionNameProperty, regionName);
-        }
-
-        public static string GetRegionName(DependencyObject element)
-        {
-            return (string)element.GetValue(RegionNameProperty);
         }
 
         /// <summary>
@@ -109,12 +87,6 @@ namespace Microsoft.Practices.Prism.Regions
         {
             private readonly Dictionary<string, IRegion> regionsByName = new Dictionary<string, IRegion>();
             private readonly List<KeyValuePair<string, Func<object>>> registeredViews = new List<KeyValuePair<string, Func<object>>>();
-            private readonly IRegionManager owner;
-
-            public RegionCollection(IRegionManager owner)
-            {
-                this.owner = owner;
-            }
 
             public IRegion this[string regionName]
             {
@@ -136,16 +108,10 @@ namespace Microsoft.Practices.Prism.Regions
                     throw new ArgumentException(string.Format("Region with name '{0}' is already registered.", region.Name));
                 }
                 this.regionsByName.Add(region.Name, region);
-                region.RegionManager = this.owner;
                 foreach (var registration in this.registeredViews.Where(r => r.Key == region.Name).ToList())
                 {
                     region.Add(registration.Value());
                 }
-            }
-
-            public bool ContainsRegionWithName(string regionName)
-            {
-                return this.regionsByName.ContainsKey(regionName);
             }
 
             public void RegisterViewWithRegion(string regionName, Func<object> getContent)
@@ -157,16 +123,6 @@ namespace Microsoft.Practices.Prism.Regions
                     region.Add(getContent());
                 }
             }
-
-            public IEnumerator<IRegion> GetEnumerator()
-            {
-                return this.regionsByName.Values.GetEnumerator();
-            }
-
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-            {
-                return this.GetEnumerator();
-            }
         }
     }
 
@@ -175,149 +131,86 @@ namespace Microsoft.Practices.Prism.Regions
         /// <summary>View discovery: the view (created through the service locator) is added to the region when the region exists.</summary>
         public static IRegionManager RegisterViewWithRegion(this IRegionManager regionManager, string regionName, Type viewType)
         {
-            return regionManager.RegisterViewWithRegion(regionName, () => ServiceLocator.Current.GetInstance(viewType));
-        }
-
-        public static IRegionManager RegisterViewWithRegion(this IRegionManager regionManager, string regionName, Func<object> getContentDelegate)
-        {
             var manager = regionManager as RegionManager;
             if (manager == null)
             {
                 throw new ArgumentException("View registration needs the RegionManager of this library.", nameof(regionManager));
             }
-            manager.RegisterViewWithRegion(regionName, getContentDelegate);
+            manager.RegisterViewWithRegion(regionName, () => ServiceLocator.Current.GetInstance(viewType));
             return regionManager;
-        }
-
-        public static void RequestNavigate(this IRegionManager regionManager, string regionName, Uri source)
-        {
-            regionManager.Regions[regionName].RequestNavigate(source);
         }
     }
 
     /// <summary>A region with one active view at a time, as a ContentControl shows it.</summary>
     public class Region : IRegion
     {
-        private readonly ViewsCollection views = new ViewsCollection();
-        private readonly ViewsCollection activeViews = new ViewsCollection();
-        private readonly Dictionary<string, object> namedViews = new Dictionary<string, object>();
+        private readonly List<object> views = new List<object>();
+        private readonly List<object> activeViews = new List<object>();
         private readonly Action<object> activeViewChanged;
+        private readonly RegionNavigationService navigationService;
 
-        public Region(string name, Action<object> activeViewChanged = null)
+        public Region(string name, Action<object> activeViewChanged)
         {
             this.Name = name;
             this.activeViewChanged = activeViewChanged;
-            this.NavigationService = new RegionNavigationService(this);
+            this.navigationService = new RegionNavigationService(this);
         }
 
         public string Name { get; private set; }
 
-        public IRegionManager RegionManager { get; set; }
-
-        public IViewsCollection Views
+        public IEnumerable<object> Views
         {
-            get { return this.views; }
+            get { return this.views.ToList(); }
         }
 
-        public IViewsCollection ActiveViews
+        public IEnumerable<object> ActiveViews
         {
-            get { return this.activeViews; }
+            get { return this.activeViews.ToList(); }
         }
 
-        public IRegionNavigationService NavigationService { get; private set; }
-
-        public IRegionManager Add(object view)
-        {
-            return this.Add(view, null);
-        }
-
-        public IRegionManager Add(object view, string viewName)
+        public void Add(object view)
         {
             if (view == null)
             {
                 throw new ArgumentNullException(nameof(view));
             }
-            if (viewName != null)
-            {
-                if (this.namedViews.ContainsKey(viewName))
-                {
-                    throw new InvalidOperationException(string.Format("A view named {0} is already in the region {1}.", viewName, this.Name));
-                }
-                this.namedViews.Add(viewName, view);
-            }
-            this.views.Items.Add(view);
-            if (this.activeViews.Items.Count == 0)
+            this.views.Add(view);
+            if (this.activeViews.Count == 0)
             {
                 this.Activate(view);
             }
-            return this.RegionManager;
         }
 
         public void Remove(object view)
         {
-            if (!this.views.Items.Remove(view))
+            if (!this.views.Remove(view))
             {
                 throw new ArgumentException("The view is not in the region.", nameof(view));
             }
-            foreach (var name in this.namedViews.Where(p => p.Value == view).Select(p => p.Key).ToList())
+            if (this.activeViews.Remove(view))
             {
-                this.namedViews.Remove(name);
+                this.activeViewChanged(null);
             }
-            this.Deactivate(view);
         }
 
         public void Activate(object view)
         {
-            if (!this.views.Items.Contains(view))
+            if (!this.views.Contains(view))
             {
                 throw new ArgumentException("The view is not in the region.", nameof(view));
             }
-            if (this.activeViews.Items.Count == 1 && this.activeViews.Items[0] == view)
+            if (this.activeViews.Count == 1 && this.activeViews[0] == view)
             {
                 return;
             }
-            this.activeViews.Items.Clear();
-            this.activeViews.Items.Add(view);
-            this.activeViewChanged?.Invoke(view);
-        }
-
-        public void Deactivate(object view)
-        {
-            if (this.activeViews.Items.Remove(view))
-            {
-                this.activeViewChanged?.Invoke(null);
-            }
-        }
-
-        public object GetView(string viewName)
-        {
-            object view;
-            return this.namedViews.TryGetValue(viewName, out view) ? view : null;
+            this.activeViews.Clear();
+            this.activeViews.Add(view);
+            this.activeViewChanged(view);
         }
 
         public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback)
         {
-            this.NavigationService.RequestNavigate(target, navigationCallback);
-        }
-
-        private class ViewsCollection : IViewsCollection
-        {
-            public readonly List<object> Items = new List<object>();
-
-            public bool Contains(object value)
-            {
-                return this.Items.Contains(value);
-            }
-
-            public IEnumerator<object> GetEnumerator()
-            {
-                return this.Items.ToList().GetEnumerator();
-            }
-
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-            {
-                return this.GetEnumerator();
-            }
+            this.navigationService.RequestNavigate(target, navigationCallback);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Prism 4's MEF extensions (Microsoft.Practices.Prism.MefExtensions): the service locator over a MEF container.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using Microsoft.Practices.ServiceLocation;
@@ -16,20 +15,15 @@ namespace Microsoft.Practices.Prism.MefExtensions
             this.compositionContainer = compositionContainer;
         }
 
-        protected override object DoGetInstance(Type serviceType, string key)
+        protected override object DoGetInstance(Type serviceType)
         {
-            var exports = this.compositionContainer.GetExports(serviceType, null, key).ToList();
+            var exports = this.compositionContainer.GetExports(serviceType, null, null).ToList();
             if (exports.Count > 0)
             {
                 // More than one export of a contract is an error, as in Prism.
                 return exports.Single().Value;
             }
-            throw new ActivationException(string.Format("No export of {0} (key \"{1}\")", serviceType, key));
-        }
-
-        protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
-        {
-            return this.compositionContainer.GetExports(serviceType, null, null).Select(e => e.Value).ToList();
+            throw new ActivationException(string.Format("No export of {0}", serviceType));
         }
     }
 }

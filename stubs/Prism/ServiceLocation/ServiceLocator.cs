@@ -1,20 +1,15 @@
 // Stand-in for Prism 4's Microsoft.Practices.ServiceLocation (CommonServiceLocator 1.x): only the members the callers use.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.Practices.ServiceLocation
 {
     public delegate IServiceLocator ServiceLocatorProvider();
 
-    public interface IServiceLocator : IServiceProvider
+    public interface IServiceLocator
     {
         object GetInstance(Type serviceType);
-        object GetInstance(Type serviceType, string key);
-        IEnumerable<object> GetAllInstances(Type serviceType);
+
         TService GetInstance<TService>();
-        TService GetInstance<TService>(string key);
-        IEnumerable<TService> GetAllInstances<TService>();
     }
 
     public static class ServiceLocator
@@ -33,11 +28,6 @@ namespace Microsoft.Practices.ServiceLocation
             }
         }
 
-        public static bool IsLocationProviderSet
-        {
-            get { return currentProvider != null; }
-        }
-
         public static void SetLocatorProvider(ServiceLocatorProvider newProvider)
         {
             currentProvider = newProvider;
@@ -54,21 +44,11 @@ namespace Microsoft.Practices.ServiceLocation
 
     public abstract class ServiceLocatorImplBase : IServiceLocator
     {
-        public object GetService(Type serviceType)
-        {
-            return GetInstance(serviceType, null);
-        }
-
         public object GetInstance(Type serviceType)
-        {
-            return GetInstance(serviceType, null);
-        }
-
-        public object GetInstance(Type serviceType, string key)
         {
             try
             {
-                return DoGetInstance(serviceType, key);
+                return DoGetInstance(serviceType);
             }
             catch (ActivationException)
             {
@@ -76,39 +56,15 @@ namespace Microsoft.Practices.ServiceLocation
             }
             catch (Exception ex)
             {
-                throw new ActivationException(string.Format("Activation error resolving {0} (key \"{1}\")", serviceType, key), ex);
-            }
-        }
-
-        public IEnumerable<object> GetAllInstances(Type serviceType)
-        {
-            try
-            {
-                return DoGetAllInstances(serviceType);
-            }
-            catch (Exception ex)
-            {
-                throw new ActivationException(string.Format("Activation error resolving all {0}", serviceType), ex);
+                throw new ActivationException(string.Format("Activation error resolving {0}", serviceType), ex);
             }
         }
 
         public TService GetInstance<TService>()
         {
-            return (TService)GetInstance(typeof(TService), null);
+            return (TService)GetInstance(typeof(TService));
         }
 
-        public TService GetInstance<TService>(string key)
-        {
-            return (TService)GetInstance(typeof(TService), key);
-        }
-
-        public IEnumerable<TService> GetAllInstances<TService>()
-        {
-            return GetAllInstances(typeof(TService)).Cast<TService>();
-        }
-
-        protected abstract object DoGetInstance(Type serviceType, string key);
-
-        protected abstract IEnumerable<object> DoGetAllInstances(Type serviceType);
+        protected abstract object DoGetInstance(Type serviceType);
     }
 }

@@ -17,23 +17,7 @@ namespace Microsoft.Practices.Prism.ViewModel
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void RaisePropertyChanged(params string[] propertyNames)
-        {
-            foreach (var name in propertyNames)
-            {
-                this.RaisePropertyChanged(name);
-            }
-        }
-
         protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
-        {
-            this.RaisePropertyChanged(PropertySupport.ExtractPropertyName(propertyExpression));
-        }
-    }
-
-    public static class PropertySupport
-    {
-        public static string ExtractPropertyName<T>(Expression<Func<T>> propertyExpression)
         {
             var memberExpression = propertyExpression?.Body as MemberExpression;
             var property = memberExpression?.Member as PropertyInfo;
@@ -41,7 +25,7 @@ namespace Microsoft.Practices.Prism.ViewModel
             {
                 throw new ArgumentException("The expression is not a property access.", nameof(propertyExpression));
             }
-            return property.Name;
+            this.RaisePropertyChanged(property.Name);
         }
     }
 }
