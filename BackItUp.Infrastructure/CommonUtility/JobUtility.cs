@@ -10,18 +10,12 @@ namespace BackItUp.Infrastructure.CommonUtility
     public static partial class JobUtility
     {
         /// <summary>
-        /// Runs the plan now, or after the running plan when one is running.
+        /// Runs the plan now, or after the running plan when one is running (ForceStart queues it).
         /// </summary>
         public static void StartOneJobCommand(BackupJob job)
         {
             if (job == null)
             {
-                return;
-            }
-
-            if (DataManager.UIJobManagerInstance.RunningJob != null)
-            {
-                DataManager.UIJobManagerInstance.SetTempAbortJob(job);
                 return;
             }
 

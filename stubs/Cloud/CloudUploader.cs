@@ -25,9 +25,8 @@ namespace BIUCore.OnlineUploader
         }
 
         /// <summary>
-        /// The folder a cloud plan's data goes to, made when missing: its target path, taken
-        /// relative to the cloud root, in the folder of the plan's account. Null when the account
-        /// is not signed in here.
+        /// The folder a cloud plan's data goes to: its target path, taken relative to the cloud
+        /// root, in the folder of the plan's account. Null when the account is not signed in here.
         /// </summary>
         public static string GetTargetFolder(BackupJob job)
         {
@@ -44,9 +43,7 @@ namespace BIUCore.OnlineUploader
                 relative = relative.Substring(root.Length);
             }
 
-            string folder = Path.Combine(CloudStandIn.Instance.GetAccountFolder(cloud.CloudProvider.ToString(), cloud.Email), relative.TrimStart('\\', '/'));
-            Directory.CreateDirectory(folder);
-            return folder;
+            return Path.Combine(CloudStandIn.Instance.GetAccountFolder(cloud.CloudProvider.ToString(), cloud.Email), relative.TrimStart('\\', '/'));
         }
     }
 }

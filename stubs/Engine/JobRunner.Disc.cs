@@ -1,6 +1,5 @@
 // Stand-in for the backup engine's disc path: stages the plan's files (a zip for a snapshot plan) and
 // writes them with the optical drive stand-in (ODDBackupMethods), asking for a disc through the dialog requests.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -44,18 +43,8 @@ namespace BIUCore.Manager
             try
             {
                 string folderName = GetSafeName(this.Job.JobName);
-                string written;
-                if (this.Job.IsSnapshotBackup)
-                {
-                    status.ODDBackupStep = ODDBackupStep.FilesCompress;
-                    Directory.CreateDirectory(Path.Combine(stagingFolder, folderName));
-                    written = this.WriteArchive(files, Path.Combine(stagingFolder, folderName, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip"));
-                }
-                else
-                {
-                    status.ODDBackupStep = ODDBackupStep.FilesCopy;
-                    written = this.WriteCopy(files, Path.Combine(stagingFolder, folderName));
-                }
+                status.ODDBackupStep = this.Job.IsSnapshotBackup ? ODDBackupStep.FilesCompress : ODDBackupStep.FilesCopy;
+                string written = this.WriteData(files, Path.Combine(stagingFolder, folderName));
 
                 if (written == null || !this.WaitForDisc())
                 {

@@ -124,8 +124,6 @@ namespace BIUCore.Manager
                 {
                     return ErrorCode.Common_TargetNotFound;
                 }
-
-                Directory.CreateDirectory(target);
             }
             else if (string.IsNullOrEmpty(target) || !Directory.Exists(target))
             {
@@ -140,6 +138,7 @@ namespace BIUCore.Manager
                 this.Job.TargetPath = target;
             }
 
+            string fullTarget = Path.GetFullPath(target);
             bool isSourceMissing;
             List<SourceFile> files = this.CollectFiles(out isSourceMissing);
             long totalSize = this.Job.JobStatus.TotalSize;
@@ -153,22 +152,19 @@ namespace BIUCore.Manager
                     return ErrorCode.cloud_not_enough_space;
                 }
             }
-            else if (!new Uri(Path.GetFullPath(target)).IsUnc && new DriveInfo(Path.GetPathRoot(Path.GetFullPath(target))).AvailableFreeSpace < totalSize)
+            else if (!new Uri(fullTarget).IsUnc && new DriveInfo(Path.GetPathRoot(fullTarget)).AvailableFreeSpace < totalSize)
             {
                 ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, totalSize.ToString()) };
                 this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowNotEnoughSpaceDialog, utility));
                 return ErrorCode.Common_NotEnoughSpace;
             }
 
-            if (string.IsNullOrEmpty(this.Job.DataPath) || !string.Equals(Path.GetDirectoryName(this.Job.DataPath), Path.GetFullPath(target).TrimEnd(Path.DirectorySeparatorChar)))
+            if (string.IsNullOrEmpty(this.Job.DataPath) || !string.Equals(Path.GetDirectoryName(this.Job.DataPath), fullTarget.TrimEnd(Path.DirectorySeparatorChar)))
             {
-                this.Job.DataPath = Path.Combine(Path.GetFullPath(target), GetSafeName(this.Job.JobName));
+                this.Job.DataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName));
             }
 
-            Directory.CreateDirectory(this.Job.DataPath);
-            string writtenPath = this.Job.IsSnapshotBackup
-                ? this.WriteArchive(files, Path.Combine(this.Job.DataPath, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip"))
-                : this.WriteCopy(files, this.Job.DataPath);
+            string writtenPath = this.WriteData(files, this.Job.DataPath);
             // A stopped run is no failure: it leaves no error and no restore point.
             if (writtenPath == null)
             {
@@ -177,6 +173,18 @@ namespace BIUCore.Manager
 
             this.AddRestorePoint(writtenPath);
             return isSourceMissing ? ErrorCode.Common_SourceNotFound : ErrorCode.Common_None;
+        }
+
+        /// <summary>
+        /// Writes the files into folder, made when missing: a new zip in it for a snapshot plan,
+        /// else a copy. Gives the path written, or null when stopped.
+        /// </summary>
+        private string WriteData(List<SourceFile> files, string folder)
+        {
+            Directory.CreateDirectory(folder);
+            return this.Job.IsSnapshotBackup
+                ? this.WriteArchive(files, Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip"))
+                : this.WriteCopy(files, folder);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BIUCore.Util;
 using Utilities;
 
 namespace BIUCore.Native
@@ -110,7 +111,7 @@ namespace BIUCore.Native
         public static int GetEraseTime(EraseMode mode)
         {
             string disc = GetDiscFolder();
-            long bytes = disc == null ? 0 : new DirectoryInfo(disc).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+            long bytes = disc == null ? 0 : DirectoryUtil.GetSize(disc);
             return 1 + (int)(bytes / EraseBytesPerSecond);
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading;
 using BackItUp.OnlineService;
 using BackItUp.OnlineService.Common;
 using BackItUp.OnlineService.Util;
@@ -193,11 +192,7 @@ namespace BIUCore.Tests
             manager.AddBackupJob(job);
 
             manager.ForceStart(job);
-            DateTime limit = DateTime.Now.AddSeconds(30);
-            while ((job.JobStatus.IsRunning || manager.RunningJob != null) && DateTime.Now < limit)
-            {
-                Thread.Sleep(20);
-            }
+            CoreTests.WaitForEnd(job, manager);
 
             Assert.Equal(ErrorCode.Common_None, job.Error.ErrorCode);
             Assert.True(File.Exists(Path.Combine(CloudStandIn.Instance.GetAccountFolder("OneDrive", email), "Docs", "docs", "a.bin")));

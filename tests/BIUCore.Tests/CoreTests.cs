@@ -75,10 +75,11 @@ namespace BIUCore.Tests
             return folder;
         }
 
-        internal static void WaitForEnd(BackupJob job)
+        internal static void WaitForEnd(BackupJob job, UIJobManager manager = null)
         {
+            manager = manager ?? Manager;
             DateTime limit = DateTime.Now.AddSeconds(30);
-            while ((job.GetIsJobRealRunning() || Manager.RunningJob != null) && DateTime.Now < limit)
+            while ((job.GetIsJobRealRunning() || manager.RunningJob != null) && DateTime.Now < limit)
             {
                 Thread.Sleep(20);
             }

@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
+using BackItUp.Infrastructure.Helper;
 using BackItUp.NLogger;
 using Ellemex.License;
 
@@ -62,15 +63,11 @@ namespace Utilities.Common
         }
 
         /// <summary>
-        /// Shows a window modally, owned by the main window.
+        /// Shows a window modally. The dialogs shown here are NormalWindows, which are owned by the
+        /// main window from their construction.
         /// </summary>
         public static bool? PopupDialog(Window window)
         {
-            Window owner = Application.Current != null ? Application.Current.MainWindow : null;
-            if (owner != null && owner != window && owner.IsVisible)
-            {
-                window.Owner = owner;
-            }
             return window.ShowDialog();
         }
 
@@ -109,7 +106,7 @@ namespace Utilities.Common
             try
             {
                 string root = Path.GetPathRoot(path);
-                return !string.IsNullOrEmpty(root) && !root.StartsWith(@"\\") && new DriveInfo(root).DriveType == DriveType.CDRom;
+                return !string.IsNullOrEmpty(root) && InfrastructureUtility.GetDriveType(root) == DriveType.CDRom;
             }
             catch (ArgumentException)
             {

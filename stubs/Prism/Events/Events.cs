@@ -10,7 +10,6 @@ namespace Microsoft.Practices.Prism.Events
 {
     public enum ThreadOption
     {
-        PublisherThread,
         UIThread
     }
 
