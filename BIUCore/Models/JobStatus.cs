@@ -158,13 +158,13 @@ namespace BIUCore.Models
             {
                 state = JobUIState.Running;
             }
-            else if (this.job != null && this.job.Error != null && this.job.Error.ErrorCode != ErrorCode.Common_None)
-            {
-                state = JobUIState.Failed;
-            }
             else if (this.job != null && !this.job.IsActived)
             {
                 state = JobUIState.Deactived;
+            }
+            else if (this.job != null && this.job.Error != null && this.job.Error.ErrorCode != ErrorCode.Common_None)
+            {
+                state = JobUIState.Failed;
             }
             else
             {

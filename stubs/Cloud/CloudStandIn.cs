@@ -106,10 +106,15 @@ namespace BackItUp.OnlineService.Common
         }
 
         /// <summary>
-        /// The files of the e-mail's accounts at every provider, newest first.
+        /// The files of the e-mail's accounts at every provider, newest first; none without an e-mail.
         /// </summary>
         public IList<FileInfo> GetFiles(string email)
         {
+            if (string.IsNullOrWhiteSpace(email))
+            {
+                return new List<FileInfo>();
+            }
+
             string name = ToFileName((email ?? string.Empty).Trim().ToLowerInvariant());
             return Directory.GetDirectories(RootFolder)
                 .Select(folder => new DirectoryInfo(Path.Combine(folder, name)))

@@ -26,7 +26,8 @@ namespace BIUCore.OnlineUploader
 
         /// <summary>
         /// The folder a cloud plan's data goes to: its target path, taken relative to the cloud
-        /// root, in the folder of the plan's account. Null when the account is not signed in here.
+        /// root, in the folder of the plan's account (its root for a path outside the cloud root).
+        /// Null when the account is not signed in here.
         /// </summary>
         public static string GetTargetFolder(BackupJob job)
         {
@@ -41,6 +42,11 @@ namespace BIUCore.OnlineUploader
             if (relative.StartsWith(root))
             {
                 relative = relative.Substring(root.Length);
+            }
+            else if (relative.IndexOf(':') == 1 || relative.StartsWith(@"\\"))
+            {
+                // A drive or share path the target page kept from a local target is not under the cloud root.
+                relative = string.Empty;
             }
 
             return Path.Combine(CloudStandIn.Instance.GetAccountFolder(cloud.CloudProvider.ToString(), cloud.Email), relative.TrimStart('\\', '/'));

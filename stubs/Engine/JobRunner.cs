@@ -59,9 +59,10 @@ namespace BIUCore.Manager
                 {
                     this.stopCallbacks.Add(callback);
                 }
+
+                this.Job.JobStatus.IsStopping = true;
             }
 
-            this.Job.JobStatus.IsStopping = true;
             return true;
         }
 
@@ -127,15 +128,24 @@ namespace BIUCore.Manager
             }
             else if (string.IsNullOrEmpty(target) || !Directory.Exists(target))
             {
-                MissingBackupTargetDialogActionUtility utility = new MissingBackupTargetDialogActionUtility(this.Job, target);
-                this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowMissingBackupTargetDialog, utility));
-                if (string.IsNullOrEmpty(utility.UserSelectedNewFolder) || !Directory.Exists(utility.UserSelectedNewFolder))
+                // A target folder whose root (the drive, the share) is there is made; one whose root is gone is asked for.
+                string root = string.IsNullOrEmpty(target) ? string.Empty : Path.GetPathRoot(target);
+                if (root.Length > 0 && Directory.Exists(root))
                 {
-                    return ErrorCode.Common_TargetNotFound;
+                    Directory.CreateDirectory(target);
                 }
+                else
+                {
+                    MissingBackupTargetDialogActionUtility utility = new MissingBackupTargetDialogActionUtility(this.Job, target);
+                    this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowMissingBackupTargetDialog, utility));
+                    if (string.IsNullOrEmpty(utility.UserSelectedNewFolder) || !Directory.Exists(utility.UserSelectedNewFolder))
+                    {
+                        return ErrorCode.Common_TargetNotFound;
+                    }
 
-                target = utility.UserSelectedNewFolder;
-                this.Job.TargetPath = target;
+                    target = utility.UserSelectedNewFolder;
+                    this.Job.TargetPath = target;
+                }
             }
 
             string fullTarget = Path.GetFullPath(target);
@@ -154,14 +164,22 @@ namespace BIUCore.Manager
             }
             else if (!new Uri(fullTarget).IsUnc && new DriveInfo(Path.GetPathRoot(fullTarget)).AvailableFreeSpace < totalSize)
             {
-                ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, totalSize.ToString()) };
+                long missingSize = totalSize - new DriveInfo(Path.GetPathRoot(fullTarget)).AvailableFreeSpace;
+                ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, missingSize.ToString()) };
                 this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowNotEnoughSpaceDialog, utility));
                 return ErrorCode.Common_NotEnoughSpace;
             }
 
+            // The plan's own folder, made by its first run in this target: its name, or the next free "name (2)".
             if (string.IsNullOrEmpty(this.Job.DataPath) || !string.Equals(Path.GetDirectoryName(this.Job.DataPath), fullTarget.TrimEnd(Path.DirectorySeparatorChar)))
             {
-                this.Job.DataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName));
+                string dataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName));
+                for (int i = 2; Directory.Exists(dataPath) || File.Exists(dataPath); i++)
+                {
+                    dataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName) + " (" + i + ")");
+                }
+
+                this.Job.DataPath = dataPath;
             }
 
             string writtenPath = this.WriteData(files, this.Job.DataPath);

@@ -168,8 +168,8 @@ namespace BIUCore.Tests
         }
 
         /// <summary>
-        /// A plan as the online storage step leaves it: its target is the cloud root, its account
-        /// the signed-in one.
+        /// A plan as the online storage step leaves it: its account the signed-in one, its target
+        /// the local path the target page kept, which counts as the account's root.
         /// </summary>
         [Fact]
         public void ACloudPlanRunsIntoItsAccountsFolder()
@@ -185,7 +185,7 @@ namespace BIUCore.Tests
             BackupJob job = (BackupJob)Job.CreateNewJob(JobType.Backup);
             job.JobName = "Docs";
             job.SourceList.Add(new BackupSource { SourcePath = source, SourceFilter = MediaType.AllFiles });
-            job.TargetPath = CloudHelper.GetRootPath();
+            job.TargetPath = @"D:\Ellemex BackItUp";
             job.JobTarget = JobTarget.Online;
             job.Option.OnlineUserEmail = cloud.GetEmail();
             job.ExtendJobTarget.OnlineTarget = OnlineTarget.OneDrive;

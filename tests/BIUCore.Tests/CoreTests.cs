@@ -37,6 +37,11 @@ namespace BIUCore.Tests
             Directory.Delete(this.root, true);
         }
 
+        /// <summary>
+        /// A target whose drive is not there: no root here, on any system.
+        /// </summary>
+        private const string UnpluggedDrive = @"Q:\unplugged";
+
         private static UIJobManager Manager
         {
             get { return DataManager.UIJobManagerInstance; }
@@ -154,6 +159,7 @@ namespace BIUCore.Tests
         public void ActivateAndDeactivate()
         {
             BackupJob job = this.AddPlan("A");
+            job.Error = new JobError { ErrorCode = ErrorCode.Common_TargetNotFound };
             List<string> changes = new List<string>();
             job.JobStatus.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
 
@@ -164,7 +170,7 @@ namespace BIUCore.Tests
 
             Manager.ActiveJob(job);
             Assert.True(job.IsActived);
-            Assert.Equal(JobUIState.Idle, job.JobStatus.UIState);
+            Assert.Equal(JobUIState.Failed, job.JobStatus.UIState);
         }
 
         /// <summary>
@@ -198,6 +204,8 @@ namespace BIUCore.Tests
         {
             string source = this.MakeFolder("docs", 6);
             string target = this.MakeFolder("target");
+            string precious = Path.Combine(this.MakeFolder(Path.Combine("target", "Docs")), "precious.jpg");
+            File.WriteAllBytes(precious, new byte[1]);
             BackupJob job = this.AddPlan("Docs", target, source);
             List<int> progress = new List<int>();
             job.JobStatus.PropertyChanged += (s, e) =>
@@ -217,7 +225,7 @@ namespace BIUCore.Tests
             Assert.Equal(6, job.JobStatus.TotalCount);
             Assert.Equal(6, job.JobStatus.FinishedCount);
             Assert.Equal(100, progress.Last());
-            string copied = Path.Combine(target, "Docs", "docs");
+            string copied = Path.Combine(target, "Docs (2)", "docs");
             Assert.Equal(
                 Directory.GetFiles(source, "*", SearchOption.AllDirectories).Select(f => f.Substring(source.Length)).OrderBy(f => f),
                 Directory.GetFiles(copied, "*", SearchOption.AllDirectories).Select(f => f.Substring(copied.Length)).OrderBy(f => f));
@@ -228,7 +236,8 @@ namespace BIUCore.Tests
             DataManager.RestorePointManager.DeleteAllRestorePoint(job);
             DataManager.RestorePointManager.DeleteBackUpData(job);
             Assert.Empty(DataManager.RestorePointManager.GetRestorePoints(job));
-            Assert.False(Directory.Exists(Path.Combine(target, "Docs")));
+            Assert.False(Directory.Exists(Path.Combine(target, "Docs (2)")));
+            Assert.True(File.Exists(precious));
             Assert.True(Directory.Exists(source));
         }
 
@@ -236,7 +245,7 @@ namespace BIUCore.Tests
         public void SnapshotPlanWritesOneZipPerRun()
         {
             string source = this.MakeFolder("pics", 3);
-            string target = this.MakeFolder("target");
+            string target = Path.Combine(this.root, "new target");
             BackupJob job = this.AddPlan("Pics", target, source);
             job.ExtendJobTarget.IsCopyBackup = false;
             job.Option.IsArchive = true;
@@ -259,7 +268,7 @@ namespace BIUCore.Tests
         public void MissingTargetRaisesTheRequestAndTheChosenFolderIsUsed()
         {
             string source = this.MakeFolder("docs", 2);
-            string gone = Path.Combine(this.root, "unplugged");
+            string gone = UnpluggedDrive;
             string other = this.MakeFolder("other");
             BackupJob job = this.AddPlan("Docs", gone, source);
             List<ShowDialogEventArgs> requests = new List<ShowDialogEventArgs>();
@@ -358,7 +367,7 @@ namespace BIUCore.Tests
             BackupJob second = this.AddPlan("Second", target, this.MakeFolder("b", 2));
             ManualResetEventSlim release = new ManualResetEventSlim();
             Manager.ShowDialog += (s, e) => release.Wait(TimeSpan.FromSeconds(30));
-            first.TargetPath = Path.Combine(this.root, "gone");
+            first.TargetPath = UnpluggedDrive;
 
             Manager.ForceStart(first);
             Assert.Same(first, Manager.RunningJob);
