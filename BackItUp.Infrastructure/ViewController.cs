@@ -213,8 +213,8 @@ namespace BackItUp.Infrastructure
     }
 
     /// <summary>
-    /// Finds or creates the view a navigation names, by the type ViewController registered for the name;
-    /// without a registration, a view of the region whose type has that name.
+    /// Finds or creates the view a navigation names: first a view of the region whose type has that name, as Prism
+    /// does, then one of the type ViewController registered for the name, which it creates when there is none.
     /// </summary>
     [System.ComponentModel.Composition.Export(typeof(IRegionNavigationContentLoader))]
     public partial class ViewNavigationContentLoader : RegionNavigationContentLoader
@@ -226,7 +226,7 @@ namespace BackItUp.Infrastructure
             {
                 return base.GetCandidatesFromRegion(region, candidateNavigationContract);
             }
-            return region.Views.Where(v => v.GetType() == viewType);
+            return base.GetCandidatesFromRegion(region, candidateNavigationContract).Concat(region.Views.Where(v => v.GetType() == viewType));
         }
 
         protected override object CreateNewRegionItem(string candidateTargetContract)

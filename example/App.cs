@@ -43,9 +43,12 @@ namespace BackItUp.Example
             var serviceLocator = new MefServiceLocatorAdapter(container);
             ServiceLocator.SetLocatorProvider(() => serviceLocator);
 
-            // The pages the code asks for by name that this host shows; the other modules' pages are not hosted.
+            // The pages the code asks for by name that this host shows; the other modules' pages share one stand-in.
             ViewController.Instance.AddView(RegionNames.MainRegion, ViewController.OnlineStorageSelectionViewName, typeof(OnlineStorageSelectionView));
             ViewController.Instance.AddView(RegionNames.MainRegion, ViewController.AccountUpgradeViewName, typeof(AccountUpgradeView));
+            ViewController.Instance.AddView(RegionNames.MainRegion, ViewController.RestoreSourcesViewName, typeof(OtherModulePageView));
+            ViewController.Instance.AddView(RegionNames.MainRegion, ViewController.SyncFolderSelectViewName, typeof(OtherModulePageView));
+            ViewController.Instance.AddView(RegionNames.MainRegion, ViewController.SignInViewName, typeof(OtherModulePageView));
 
             var mainRegion = new ContentControl();
             RegionManager.SetRegionName(mainRegion, RegionNames.MainRegion);
