@@ -43,7 +43,7 @@ namespace FolderScannerEngineLib
         int GetCurrentProgressValue();
 
         /// <summary>
-        /// The folders found by the last scan, as a string array.
+        /// The folders found by the last scan, as a string array; none when it was stopped.
         /// </summary>
         object GetFoundMultimediaPaths();
     }
@@ -118,6 +118,12 @@ namespace FolderScannerEngineLib
             if (running != null)
             {
                 running.Join();
+            }
+
+            // A scan that was stopped reports no folders.
+            lock (lockObj)
+            {
+                foundPaths = new string[0];
             }
         }
 
@@ -194,9 +200,9 @@ namespace FolderScannerEngineLib
 
                 lock (lockObj)
                 {
-                    foundPaths = found.OrderBy(i => i, StringComparer.OrdinalIgnoreCase).ToArray();
                     if (!stopRequested)
                     {
+                        foundPaths = found.OrderBy(i => i, StringComparer.OrdinalIgnoreCase).ToArray();
                         progress = MaxProgress;
                     }
                 }

@@ -199,7 +199,10 @@ namespace BIUCore.Models
         /// </summary>
         public int NthDayOfMonth { get; set; }
 
-        public WeekOfMonth NthWeekOfMonth { get; set; }
+        /// <summary>
+        /// First until the week-day mode sets it: a plan is only saved with a week the enum names.
+        /// </summary>
+        public WeekOfMonth NthWeekOfMonth { get; set; } = WeekOfMonth.First;
 
         public DayOfWeek DayOfWeek { get; set; }
     }

@@ -90,17 +90,9 @@ namespace Utilities
 
         private void Load()
         {
-            try
+            foreach (Setting setting in BIUCore.Manager.XmlStore.Load<Setting[]>(filePath) ?? new Setting[0])
             {
-                foreach (Setting setting in BIUCore.Manager.XmlStore.Load<Setting[]>(filePath) ?? new Setting[0])
-                {
-                    values[setting.Key] = setting.Value;
-                }
-            }
-            catch (InvalidOperationException ex)
-            {
-                // A damaged file is replaced on the next save; until then the defaults apply.
-                System.Diagnostics.Trace.TraceWarning("Settings file {0} cannot be read: {1}", filePath, ex.Message);
+                values[setting.Key] = setting.Value;
             }
         }
 

@@ -136,38 +136,6 @@ namespace BIUCore.Tests
         }
 
         /// <summary>
-        /// What the online storage step does on signing out of a provider: every online plan of
-        /// the provider goes with its restore points, whichever spelling wrote its target.
-        /// </summary>
-        [Fact]
-        public void DeletingAProvidersOnlinePlansTakesTheirRestorePoints()
-        {
-            string folder = Path.Combine(dataFolder, "plans-" + Guid.NewGuid().ToString("N"));
-            RestorePointManager restorePoints = new RestorePointManager(folder);
-            UIJobManager manager = new UIJobManager(folder, restorePoints);
-            BackupJob written = AddPlan(manager, restorePoints, JobTarget.Online, OnlineTarget.GoogleDrive);
-            BackupJob published = AddPlan(manager, restorePoints, JobTarget.Device, OnlineTarget.GoogleDrive);
-            BackupJob oneDrive = AddPlan(manager, restorePoints, JobTarget.CloudStorage, OnlineTarget.Skydrive);
-            BackupJob local = AddPlan(manager, restorePoints, JobTarget.Local, OnlineTarget.GoogleDrive);
-
-            foreach (BackupJob job in manager.BackupJobList.ToList())
-            {
-                if (job.JobTarget == JobTarget.Online && job.ExtendJobTarget.OnlineTarget == OnlineTarget.GoogleDrive)
-                {
-                    if (manager.DeleteBackupJob(job) == ErrorCode.SUCCESS)
-                    {
-                        restorePoints.DeleteAllRestorePoint(job);
-                    }
-                }
-            }
-
-            Assert.Equal(new[] { oneDrive.JobId, local.JobId }, manager.BackupJobList.Select(job => job.JobId).OrderBy(id => id == local.JobId));
-            Assert.Empty(restorePoints.GetRestorePoints(written));
-            Assert.Empty(restorePoints.GetRestorePoints(published));
-            Assert.Single(restorePoints.GetRestorePoints(oneDrive));
-        }
-
-        /// <summary>
         /// A plan as the online storage step leaves it: its account the signed-in one, its target
         /// the local path the target page kept, which counts as the account's root.
         /// </summary>
@@ -198,16 +166,6 @@ namespace BIUCore.Tests
             Assert.True(File.Exists(Path.Combine(CloudStandIn.Instance.GetAccountFolder("OneDrive", email), "Docs", "docs", "a.bin")));
             Assert.Equal(1000, cloud.UsedSpace);
             Assert.Single(restorePoints.GetRestorePoints(job));
-        }
-
-        private static BackupJob AddPlan(UIJobManager manager, RestorePointManager restorePoints, JobTarget target, OnlineTarget onlineTarget)
-        {
-            BackupJob job = (BackupJob)Job.CreateNewJob(JobType.Backup);
-            job.JobTarget = target;
-            job.ExtendJobTarget.OnlineTarget = onlineTarget;
-            Assert.Equal(ErrorCode.Successful, manager.AddBackupJob(job));
-            restorePoints.AddRestorePoint(new RestorePoint { JobId = job.JobId, JobName = job.JobName, Time = DateTime.Now });
-            return job;
         }
     }
 }

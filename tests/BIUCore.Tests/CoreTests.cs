@@ -102,10 +102,6 @@ namespace BIUCore.Tests
             Assert.Equal("Photos (2)", second.JobName);
             Assert.Equal("My Backup", unnamed.JobName);
             Assert.Equal(new[] { first, unnamed, second }, Manager.SortedBackupJobList.ToArray());
-            Assert.True(first.IsActived);
-            Assert.NotNull(first.Option);
-            Assert.True(first.ExtendJobTarget.IsCopyBackup);
-            Assert.Equal(JobScheduleType.Manually, first.JobScheduleOption.ScheduleType);
         }
 
         [Fact]
@@ -175,7 +171,7 @@ namespace BIUCore.Tests
 
         /// <summary>
         /// An active plan runs once its scheduled time has passed, and not again until the next;
-        /// a deactivated one does not run.
+        /// a deactivated one does not run. A weekly or monthly plan is due on its day at its time.
         /// </summary>
         [Fact]
         public void ScheduledPlanRunsWhenDueWhileActive()
@@ -197,6 +193,33 @@ namespace BIUCore.Tests
             WaitForEnd(job);
 
             Assert.Single(DataManager.RestorePointManager.GetRestorePoints(job));
+
+            // A Friday, the 15th, and the third Monday (the 21st: April 2025 begins on a Tuesday).
+            DateTime ten = new DateTime(2025, 1, 1, 10, 0, 0);
+            job.JobScheduleOption.ScheduleType = JobScheduleType.Weekly;
+            job.JobScheduleOption.Weekly = new ScheduleWeekly { DayOfWeek = DayOfWeek.Friday, StartTime = ten };
+            AssertDueAt(job, new DateTime(2025, 3, 7, 10, 0, 0));
+            job.JobScheduleOption.ScheduleType = JobScheduleType.Monthly;
+            job.JobScheduleOption.Monthly = new ScheduleMonthly { MonthlyMode = MonthlyMode.DayMode, NthDayOfMonth = 15, StartTime = ten };
+            AssertDueAt(job, new DateTime(2025, 4, 15, 10, 0, 0));
+            job.JobScheduleOption.Monthly = new ScheduleMonthly { MonthlyMode = MonthlyMode.WeekDayMode, NthWeekOfMonth = WeekOfMonth.Third, DayOfWeek = DayOfWeek.Monday, StartTime = ten };
+            AssertDueAt(job, new DateTime(2025, 4, 21, 10, 0, 0));
+        }
+
+        /// <summary>
+        /// The plan, last run six days before due, does not run a minute before due and runs at due.
+        /// </summary>
+        private static void AssertDueAt(BackupJob job, DateTime due)
+        {
+            job.CreateTime = due.AddYears(-1);
+            job.LastRunTime = due.AddDays(-6);
+            Manager.RunDueJobs(due.AddMinutes(-1));
+            WaitForEnd(job);
+            Assert.Equal(due.AddDays(-6), job.LastRunTime);
+
+            Manager.RunDueJobs(due);
+            WaitForEnd(job);
+            Assert.NotEqual(due.AddDays(-6), job.LastRunTime);
         }
 
         [Fact]

@@ -65,6 +65,10 @@ namespace BIUCore.Tests
             // A file right in the scanned folder is found on its own, not as the whole folder.
             Assert.Equal(new[] { Path.Combine(root, "Docs"), Path.Combine(root, "Photos"), topFile }, found);
             Assert.Equal(1000, scanner.GetCurrentProgressValue());
+
+            // Unchecking every category stops the scan: what it found is not handed on.
+            scanner.StopScanning();
+            Assert.Empty((string[])scanner.GetFoundMultimediaPaths());
         }
 
         private static FileStatisticEventArgs CountAndWait(IFileStatistic stat, Action change)
