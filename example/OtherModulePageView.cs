@@ -17,6 +17,7 @@ namespace BackItUp.Example
     {
         private readonly TextBlock message = new TextBlock { Margin = new Thickness(24), TextWrapping = TextWrapping.Wrap };
         private IRegionNavigationJournal journal;
+        private bool canGoBack;
 
         public OtherModulePageView()
         {
@@ -39,10 +40,22 @@ namespace BackItUp.Example
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             var parameters = navigationContext.GetNavigationParameters();
-            var viewName = navigationContext.Uri.OriginalString.Split('?')[0];
-            var job = parameters[ViewController.ParamKeyJob] as Job;
+            // Back returns to the page before unless the caller said it may not.
+            this.canGoBack = parameters[ViewController.ParamKeyCanGoBack] as bool? != false;
             this.journal = navigationContext.NavigationService.Journal;
+            this.message.Text = this.Describe(navigationContext.Uri.OriginalString.Split('?')[0], parameters);
+        }
 
+        public void OnNavigatedFrom(NavigationContext navigationContext)
+        {
+        }
+
+        /// <summary>
+        /// The text the page shows: the page asked for and what it was handed.
+        /// </summary>
+        protected virtual string Describe(string viewName, NavigationParameters parameters)
+        {
+            var job = parameters[ViewController.ParamKeyJob] as Job;
             var text = new StringBuilder();
             text.AppendFormat("The page {0} belongs to another module of the application and is not part of this start.", viewName).AppendLine();
             text.AppendFormat("Plan: {0}", job == null ? "none" : job.JobName).AppendLine();
@@ -59,16 +72,12 @@ namespace BackItUp.Example
             {
                 text.AppendFormat("Online target: {0}", parameters[ViewController.ParamKeyOnlineTarget]).AppendLine();
             }
-            this.message.Text = text.ToString();
-        }
-
-        public void OnNavigatedFrom(NavigationContext navigationContext)
-        {
+            return text.ToString();
         }
 
         private void GoBack()
         {
-            if (this.journal != null && this.journal.CanGoBack)
+            if (this.canGoBack && this.journal != null && this.journal.CanGoBack)
             {
                 this.journal.GoBack();
             }
