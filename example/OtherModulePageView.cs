@@ -30,7 +30,7 @@ namespace BackItUp.Example
         }
 
         /// <summary>
-        /// Any of the three pages fits: OnNavigatedTo shows the new one in full.
+        /// Any page it stands for fits: OnNavigatedTo shows the new one in full.
         /// </summary>
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {

@@ -96,7 +96,6 @@ namespace FolderScannerEngineLib
             StopScanning();
             lock (lockObj)
             {
-                foundPaths = new string[0];
                 progress = 0;
                 stopRequested = false;
                 isScanning = true;

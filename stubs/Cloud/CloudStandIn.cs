@@ -115,7 +115,7 @@ namespace BackItUp.OnlineService.Common
                 return new List<FileInfo>();
             }
 
-            string name = ToFileName((email ?? string.Empty).Trim().ToLowerInvariant());
+            string name = ToFileName(email.Trim().ToLowerInvariant());
             return Directory.GetDirectories(RootFolder)
                 .Select(folder => new DirectoryInfo(Path.Combine(folder, name)))
                 .Where(folder => folder.Exists)

@@ -162,21 +162,25 @@ namespace BIUCore.Manager
                     return ErrorCode.cloud_not_enough_space;
                 }
             }
-            else if (!new Uri(fullTarget).IsUnc && new DriveInfo(Path.GetPathRoot(fullTarget)).AvailableFreeSpace < totalSize)
+            else if (!new Uri(fullTarget).IsUnc)
             {
                 long missingSize = totalSize - new DriveInfo(Path.GetPathRoot(fullTarget)).AvailableFreeSpace;
-                ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, missingSize.ToString()) };
-                this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowNotEnoughSpaceDialog, utility));
-                return ErrorCode.Common_NotEnoughSpace;
+                if (missingSize > 0)
+                {
+                    ODDBackupActionUtility utility = new ODDBackupActionUtility { ODDJob = this.Job, Messages = new ActionMessages(string.Empty, missingSize.ToString()) };
+                    this.manager.RaiseShowDialog(new ShowDialogEventArgs(ActionType.Sync, ActionEvent.Common_ShowNotEnoughSpaceDialog, utility));
+                    return ErrorCode.Common_NotEnoughSpace;
+                }
             }
 
             // The plan's own folder, made by its first run in this target: its name, or the next free "name (2)".
             if (string.IsNullOrEmpty(this.Job.DataPath) || !string.Equals(Path.GetDirectoryName(this.Job.DataPath), fullTarget.TrimEnd(Path.DirectorySeparatorChar)))
             {
-                string dataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName));
+                string name = GetSafeName(this.Job.JobName);
+                string dataPath = Path.Combine(fullTarget, name);
                 for (int i = 2; Directory.Exists(dataPath) || File.Exists(dataPath); i++)
                 {
-                    dataPath = Path.Combine(fullTarget, GetSafeName(this.Job.JobName) + " (" + i + ")");
+                    dataPath = Path.Combine(fullTarget, name + " (" + i + ")");
                 }
 
                 this.Job.DataPath = dataPath;
