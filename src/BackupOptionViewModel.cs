@@ -532,7 +532,7 @@ namespace BackItUp.Modules.Backup
                     RaisePropertyChanged("PasswordVerify");
                     RaisePropertyChanged("PasswordErrorMessage");
 
-                    if (PasswordErrorMessage != null)
+                    if (PasswordErrorMessage != null || BackupNameErrorMessage != null)
                     {
                         CanGoForward = false;
                     }
@@ -1851,9 +1851,9 @@ namespace BackItUp.Modules.Backup
                         DataManager.UIJobManagerInstance.ActiveJob(naviInfo.OriginalJob);
                     }
 
-                    // After an edit only Manually jobs are started right away; scheduled jobs wait
-                    // for their next time.
-                    if (SelectedScheduleType == JobScheduleType.Manually)
+                    // After an edit the job starts right away when RunNowPlease says so: a Manually
+                    // or Continuous job, or a scheduled one the user asked to run now.
+                    if (RunNowPlease)
                     {
                         // force run for visual appearance
                         if (DataManager.UIJobManagerInstance.RunningJob != null)

@@ -572,17 +572,18 @@ namespace BackItUp.Modules.Backup
         {
             EventAggregator.GetEvent<CurrentViewUpdatedEvent>().Publish(this);
 
+            // Unloaded removes the exit handler, so it is added again on every Loaded.
+            if (Application.Current != null)
+            {
+                Application.Current.Exit += OnAppExit;
+            } 
+
             // Loaded can fire each time the view is shown again. The current-view event is
             // published every time, but setup and job loading run only once.
             if (isLoaded)
             {
                 return;
             }
-
-            if (Application.Current != null)
-            {
-                Application.Current.Exit += OnAppExit;
-            } 
 
             BackupNaviInfo naviInfo = this.ComplexParamObject[StringConstant.PARAM_KEY_BACKUP_JOBUTILITY] as BackupNaviInfo;
             if (naviInfo != null)
@@ -940,7 +941,12 @@ namespace BackItUp.Modules.Backup
                     // uncheck all folders and files when auto scan is failed.
                     FileExplorerViewModel.RootFolder.IsChecked = false;
                 }
-                CheckedList.Clear();
+                // A scan still running fills CheckedList under lockObj, so it is cleared under the
+                // same lock; InitFolderScannerEngine has stopped that scan, which then ends soon.
+                lock (lockObj)
+                {
+                    CheckedList.Clear();
+                }
                 return;
             }
 

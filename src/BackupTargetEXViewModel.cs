@@ -455,6 +455,11 @@ namespace BackItUp.Modules.Backup
         private void SaveData()
         {
             BackupNaviInfo naviInfo = this.ComplexParamObject[StringConstant.PARAM_KEY_BACKUP_JOBUTILITY] as BackupNaviInfo;
+            // Without navigation info there is nothing to save; OnGoBack then goes home.
+            if (naviInfo == null)
+            {
+                return;
+            }
 
             naviInfo.IsCachedTargetPage = true;
             string targetPath = this.TargetPath;

@@ -322,9 +322,12 @@ namespace BackItUp.Modules.Backup
                 switch (e.Type)
                 {
                     case CloudManagerListChangedEventArgs.ListChangedType.OnlineUserSignIn:
-                        //if the online-account logged in back, we should switch to the first task which is "Add Copy"
-                        onlineTargetInfo = null;
-                        CurrentTask = tasks.FirstOrDefault(task => task.Type == JobTask.JobTaskType.Copy);
+                        //if the online-account logged out, we should switch to the first task which is "Add Copy"; a sign-in keeps it
+                        if (!onlineTargetInfo.CloudEntity.IsSignedIn)
+                        {
+                            onlineTargetInfo = null;
+                            CurrentTask = tasks.FirstOrDefault(task => task.Type == JobTask.JobTaskType.Copy);
+                        }
                         break;
                 }                              
             }

@@ -142,7 +142,11 @@ namespace BackItUp.Modules.Backup
         private void InitBackupJobList()
         {
             // The list is cleared first because this runs on every Loaded and after a default
-            // change; without it, rows would be duplicated.
+            // change; without it, rows would be duplicated. The old rows let go of their jobs.
+            foreach (BackupJobListItemViewModel vm in this.BackupJobListItemList)
+            {
+                vm.Dispose();
+            }
             this.BackupJobListItemList.Clear();
 
             foreach (BIUCore.Models.BackupJob job in DataManager.UIJobManagerInstance.SortedBackupJobList)
@@ -263,6 +267,7 @@ namespace BackItUp.Modules.Backup
             // IsWaiting stays true until RunWorkerCompleted resets it, and the deletion runs off
             // the UI thread.
             IsWaiting = true;
+            bool isDeleted = false;
             var bgworker = new BackgroundWorker();
             bgworker.DoWork += (s, e) =>
             {
@@ -270,6 +275,7 @@ namespace BackItUp.Modules.Backup
                 // was deleted successfully.
                 if(DataManager.UIJobManagerInstance.DeleteBackupJob(bkJob) == ErrorCode.Successful)
                 {
+                    isDeleted = true;
                     DataManager.RestorePointManager.DeleteAllRestorePoint(bkJob);
                     if (!isKeepBackups)
                     {
@@ -280,9 +286,12 @@ namespace BackItUp.Modules.Backup
 
             bgworker.RunWorkerCompleted += (s, e) =>
             {
-                // This runs whether DoWork returned normally or threw, and the row is removed
-                // either way.
-                OnAfterJobDeleted(item);
+                // This runs whether DoWork returned normally or threw; the row is removed only
+                // when the plan itself was deleted.
+                if (isDeleted)
+                {
+                    OnAfterJobDeleted(item);
+                }
                 IsWaiting = false;
                 RaisePropertyChanged("BackupJobListItemList");
             };

@@ -355,12 +355,11 @@ namespace BackItUp.Modules.Backup
                 bool? ret = signInWindow.ButtonType == Theme.CustomControl.CommonDialogButtonType.OK;
                 IsInAuthorizing = false;
 
-                // A successful sign-in makes the wizard step back automatically instead of
-                // forward. SaveData runs first through OnGoBack, so the chosen account is still
-                // saved into the job.
+                // A successful sign-in moves the wizard on to the next step. SaveData runs first
+                // through OnGoForward, so the chosen account is saved into the job.
                 if (CanGoBack && CurrentStorage != null && CurrentStorage.IsLogedIn)
                 {
-                    OnGoBack(null);
+                    OnGoForward(null);
                 }
             }
         }
