@@ -112,8 +112,7 @@ namespace BackItUp.Modules.Backup
             }
             catch (Exception ex) 
             {
-                // Verbatim string, so each doubled backslash stays as two characters in the path.
-                this.TargetPath = @"Online Storage\\Ellemex BackItUp\\";//default as online storage
+                this.TargetPath = "Online Storage\\Ellemex BackItUp\\";//default as online storage
                 this.TargetPath += Utility.GetComputerName();
                 this.JobTargetType = JobTarget.Online;
                 LogHelper.UILogger.Debug("UserControlTargetSelection.ctr exception. try to redirect to online target", ex);
@@ -295,11 +294,13 @@ namespace BackItUp.Modules.Backup
                 }
             
             }
-            catch (System.Runtime.InteropServices.COMException)
+            catch (System.Runtime.InteropServices.COMException comException)
             {
+                LogHelper.UILogger.Error("buttonBrowse_Click COMException", comException);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                LogHelper.UILogger.Error("buttonBrowse_Click Exception", exception);
             }
             // Focus returns to Browse whether the dialog succeeded, was cancelled or threw.
             this.buttonBrowse.Focus();

@@ -145,10 +145,11 @@ namespace BackItUp.Modules.Backup.Controls
                         case BIUCore.Event.ActionEvent.ODD_ShowWaitingCDEndWindow:
                             {
                                 //check limitation
-                                if (window_WaitingForDisc != null && window_WaitingForDisc.IsVisible)
+                                if (Application.Current.Dispatcher.Invoke(() => window_WaitingForDisc != null && window_WaitingForDisc.IsVisible))
                                 {
                                     // The limitation check runs only while the waiting-for-disc
-                                    // window is shown. Its answer is stored so later end requests
+                                    // window is shown, which is read on the UI thread: this request
+                                    // arrives on the job's thread. Its answer is stored so later end requests
                                     // without that window repeat it. The field starts as Yes, so a
                                     // first request without the window lets the job go on.
                                     e.ResultCode = this.lastWaitCDEndResult= CheckLimitation(e.ActionUtility);

@@ -154,8 +154,8 @@ namespace BackItUp.Modules.Backup.Controls
         /// <summary>
         /// The order matters. Notify is hooked before the listener starts and the page loads, so
         /// the BindCloud result can't arrive unheard. The listener on 9999 is also up before the
-        /// provider redirects to it. ButtonType starts as OK, so a plain close after a successful
-        /// bind reports success.
+        /// provider redirects to it. ButtonType starts as Cancel, so a close before a successful
+        /// bind reports no sign-in.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -170,7 +170,7 @@ namespace BackItUp.Modules.Backup.Controls
 
             this.CreateServer();
 
-            this.ButtonType = CommonDialogButtonType.OK;
+            this.ButtonType = CommonDialogButtonType.Cancel;
 
             this.webBrowser.Navigated += WebBrowser_Navigated;
 
@@ -229,6 +229,12 @@ namespace BackItUp.Modules.Backup.Controls
             this.webBrowser.Navigated -= WebBrowser_Navigated;
 
             this.webBrowser.LoadCompleted -= WebBrowser_LoadCompleted;
+
+            // A window closed before BindCloud arrived still holds the cloud's handler.
+            if (this.iCloud != null)
+            {
+                this.iCloud.Notify -= this.ICloud_Notify;
+            }
 
             this.DestroyServer();
 

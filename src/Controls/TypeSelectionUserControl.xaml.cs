@@ -185,8 +185,10 @@ namespace BackItUp.Modules.Backup.Controls
         {
             // Null arguments leave the selection unchanged.
             if (obj == null) return;
-            // A type missing from TypeInfos yields null here.
-            this.CurrentJobTaskType = this.TypeInfos.FirstOrDefault(item => item.Type == obj.JobTaskType);
+            // A type missing from TypeInfos leaves the selection unchanged too.
+            BackupTypeInfo typeInfo = this.TypeInfos.FirstOrDefault(item => item.Type == obj.JobTaskType);
+            if (typeInfo == null) return;
+            this.CurrentJobTaskType = typeInfo;
         }
 
         /// <summary>

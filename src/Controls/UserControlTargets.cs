@@ -410,9 +410,10 @@ namespace BackItUp.Modules.Backup.Controls
             {
                 for (int i = 0; i < _collectionFixedAndRemoveableDrives.Count; i++)
                 {
-                    originalDeviceInfo = _collectionFixedAndRemoveableDrives[i];
-                    if (OriginalTarget == originalDeviceInfo.Text || OriginalTarget == originalDeviceInfo.RootDirectory)
+                    DeviceInfo deviceInfo = _collectionFixedAndRemoveableDrives[i];
+                    if (OriginalTarget == deviceInfo.Text || OriginalTarget == deviceInfo.RootDirectory)
                     {
+                        originalDeviceInfo = deviceInfo;
                         originalDeviceInfo.IsChecked = true;
                         originalDeviceInfo.DescriptionForRestore = ResourceProvider.LoadString("IDS_THE_DRIVE_IS_ORIGINAL_ONE");
                         int n = _collectionFixedAndRemoveableDrives.IndexOf(originalDeviceInfo);
@@ -423,10 +424,10 @@ namespace BackItUp.Modules.Backup.Controls
                 }
             }
 
-            // Any drive whose TotalSize is smaller than originalDeviceInfo's is disabled, labelled
-            // as lacking space, and moved to the end. Disabled entries stay listed but are ignored
-            // by SetTheSelectedData.
-            var disabledDeviceInfoList = _collectionFixedAndRemoveableDrives.Where(o => o.TotalSize < originalDeviceInfo.TotalSize);
+            // When the original drive is listed, any drive whose TotalSize is smaller than its is
+            // disabled, labelled as lacking space, and moved to the end. Disabled entries stay
+            // listed but are ignored by SetTheSelectedData.
+            var disabledDeviceInfoList = _collectionFixedAndRemoveableDrives.Where(o => originalDeviceInfo != null && o.TotalSize < originalDeviceInfo.TotalSize);
             int count = _collectionFixedAndRemoveableDrives.Count;
             if (disabledDeviceInfoList.Count() > 0)
             {
@@ -568,6 +569,12 @@ namespace BackItUp.Modules.Backup.Controls
             {
                 _selectedDeviceInfoForRestoreTargetPage = deviceInfo;
                 selectedTargetPath = deviceInfo.RootDirectory;
+                // Assigned before the routed event is raised, so a handler of that event reads this
+                // selection's size, sectors and disk number.
+                SelectedTargetSize = deviceInfo.TotalSize;
+                SelectedTargetStartSector = deviceInfo.StartSector;
+                SelectedTargetEndSector = deviceInfo.EndSector;
+                SelectedTargetDiskNumber = deviceInfo.DiskNumber;
                 RoutedEventArgs selectPath = null;
                 if (deviceInfo.Type == DriveType.CDRom)// as for optical device targets, need special handling
                 {
@@ -609,12 +616,6 @@ namespace BackItUp.Modules.Backup.Controls
                     selectPath = new RoutedEventArgs(TargetPathEvent);
                     RaiseEvent(selectPath);
                 }
-                // These are assigned after the routed event has been raised. A handler of that
-                // event still reads the previous selection's size, sectors and disk number.
-                SelectedTargetSize = deviceInfo.TotalSize;
-                SelectedTargetStartSector = deviceInfo.StartSector;
-                SelectedTargetEndSector = deviceInfo.EndSector;
-                SelectedTargetDiskNumber = deviceInfo.DiskNumber;
             }
         }
         #endregion
@@ -687,7 +688,7 @@ namespace BackItUp.Modules.Backup.Controls
                                 };
                                 if (type == DriveType.Fixed)
                                 {
-                                    if (displayText.Contains(Path.GetPathRoot(Environment.SystemDirectory)))
+                                    if (string.Equals(driveRootPath, Path.GetPathRoot(Environment.SystemDirectory), StringComparison.OrdinalIgnoreCase))
                                     {
                                         driveInfoDevice.OSImage = (string)ResourceProvider.LoadResource("IMG_Path_Warning");
                                     }
@@ -789,7 +790,7 @@ namespace BackItUp.Modules.Backup.Controls
                 if (!String.IsNullOrEmpty(SelectedDrives[i]) && driveInfo.Text.Contains(SelectedDrives[i]) && driveInfo.IsEnabled)
                 {
                     driveInfo.IsEnabled = false;
-                    if (driveInfo.Text.Contains(Path.GetPathRoot(Environment.SystemDirectory)) && driveInfo.Type == DriveType.Fixed)
+                    if (string.Equals(driveInfo.RootDirectory, Path.GetPathRoot(Environment.SystemDirectory), StringComparison.OrdinalIgnoreCase) && driveInfo.Type == DriveType.Fixed)
                     {
                         driveInfo.OSImage = (string)ResourceProvider.LoadResource("IMG_Path_SystemPartitionLocked32");
                         break;

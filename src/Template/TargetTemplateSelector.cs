@@ -22,9 +22,9 @@ namespace BackItUp.Modules.Backup.Template
                 case JobTarget.Online:
                     template = CloudTemplate;
                     break;
-                // Fixed drives are mapped to NASTemplate here; every kind that is neither online
-                // nor fixed uses LocalTargetTemplate.
-                case JobTarget.FixedDrive:
+                // Network storage uses NASTemplate; every kind that is neither online nor network
+                // storage uses LocalTargetTemplate.
+                case JobTarget.NAS:
                     template = NASTemplate;
                     break;
                 default:

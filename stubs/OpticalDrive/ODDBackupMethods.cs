@@ -1,7 +1,7 @@
 // Stand-in for the disc-recording library: each recorder is a drive letter backed by a folder, as the
 // setting "ODD_Drives" lists them ("R=C:\Discs\R|S=D:\Discs\S"; unset, one recorder R: on "OpticalDisc" in
 // the data folder). The folder existing means a disc is in the drive, its files are the disc's content, and
-// erasing empties it.
+// erasing, quick or full, empties it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,8 @@ namespace BIUCore.Native
 {
     public enum EraseMode
     {
-        MINUTE = 0
+        MINUTE = 0,
+        FULL = 1
     }
 
     public static class ODDBackupMethods

@@ -25,6 +25,7 @@ namespace BackItUp.Modules.Backup.Controls.ODDBackup
         double progressValue;
         string eraseType = string.Empty;
         bool isEraseCompleted = false;
+        EraseMode eraseMode = EraseMode.MINUTE;
 
         public int ElapsedTime
         {
@@ -94,13 +95,15 @@ namespace BackItUp.Modules.Backup.Controls.ODDBackup
 
         private void NormalWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // ODD_IsFullErase is the choice stored by EraseWindow. It selects the erase, its
+            // estimate and the label.
+            bool isFullErase = AppSettings.Instance.GetBoolean("ODD_IsFullErase",false);
+            this.eraseMode = isFullErase ? EraseMode.FULL : EraseMode.MINUTE;
             // The estimate is fixed once at load. Progress is extrapolated from it, not reported
             // by the drive.
-            this.totalTime = ODDBackupMethods.GetEraseTime(EraseMode.MINUTE);
+            this.totalTime = ODDBackupMethods.GetEraseTime(this.eraseMode);
             this.ElapsedTime = 0;
             this.RemainingTime = this.totalTime - this.elapsedTime;
-            // ODD_IsFullErase is the choice stored by EraseWindow. It only selects the label here.
-            bool isFullErase = AppSettings.Instance.GetBoolean("ODD_IsFullErase",false);
             this.EraseType = isFullErase ? ResourceProvider.LoadString("IDS_FUL_ERASE_CD") : ResourceProvider.LoadString("IDS_QUICK_ERASE_CD");
             // Loaded can fire again. CancelAsync on the old worker only sets CancellationPending.
             if (this.backgroundWorker != null)
@@ -172,7 +175,7 @@ namespace BackItUp.Modules.Backup.Controls.ODDBackup
             });
 
             thread.Start();
-            ODDBackupMethods.EraseRW(EraseMode.MINUTE);
+            ODDBackupMethods.EraseRW(this.eraseMode);
             // Set only after EraseRW returns, whatever its outcome. The ticker then fills the bar
             // and closes the window.
             lock (this)
